@@ -67,8 +67,7 @@ public class BackButtonManager :IBackButtonListener
 
     /// <summary>
     /// Ends the handling pass and applies the deferred removals. Removing an entry already removed
-    /// by the dispatch is a no-op. The pending list is not cleared here, so those entries are
-    /// removed again on later presses.
+    /// by the dispatch is a no-op. The pending list is emptied afterwards.
     /// </summary>
     void ClearHandlersPendingRemoval()
     {
@@ -82,6 +81,7 @@ public class BackButtonManager :IBackButtonListener
 
             backButtonHandlers.Remove(handler);
         }
+        backButtonHandlersRemoved.Clear();
     }
 
     public void SubscribeToBackButtonEvent()

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using TabTale;
-using IMaths;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -49,8 +48,6 @@ public class GiftUnlockView : GameView {
     }
 
     void Update () {
-        // The tap flag is set once and never cleared, so after the first unlock later unlocks skip
-        // the wait for a tap.
         if (tapped) {
             return;
         }
@@ -65,6 +62,7 @@ public class GiftUnlockView : GameView {
         if (unlockTween != null) {
             RoutineManager.Core.destroyRoutine (unlockTween);
         }
+        tapped = false;
         unlockTween = RoutineManager.Core.startRoutineAsap (UnlockScreenRoutine (amount));
 
         screen.gameObject.SetActive (true);

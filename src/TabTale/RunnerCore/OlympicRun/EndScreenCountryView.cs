@@ -1,7 +1,6 @@
 namespace TabTale.RunnerCore.OlympicRun
 {
     using System;
-    using TabTale.RunnerClient.Entities.Data;
     using UnityEngine;
     using UnityEngine.UI;
 

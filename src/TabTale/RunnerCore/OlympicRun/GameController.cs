@@ -193,6 +193,9 @@ namespace TabTale.RunnerCore.OlympicRun
 
             AddState (UpdateDistance);
             AddState (UpdateRunDuration);
+            if (isTutorial) {
+                AddState (CheckTutorialEnd);
+            }
         }
         #endregion
 

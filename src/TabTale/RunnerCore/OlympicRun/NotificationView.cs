@@ -3,6 +3,7 @@ using System.Collections;
 namespace TabTale.RunnerCore.OlympicRun
 {
 	using System.Collections.Generic;
+	using System.Linq;
 
 	using TabTale.Analytics;
 	using TabTale.Publishing;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using IEnumerator = System.Collections.IEnumerator;
-using UnityEngine.Serialization;
 using TabTale.Analytics;
 
 namespace TabTale.RunnerCore.OlympicRun

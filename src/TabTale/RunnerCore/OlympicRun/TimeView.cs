@@ -1,4 +1,3 @@
-using Com.TabTale.Messaging;
 using UnityEngine.UI;
 using UnityEngine;
 

@@ -23,7 +23,7 @@ namespace TabTale.RunnerCore.OlympicRun
 
     public void Set(TeamData teamData)
     {
-      teamInfo = teamInfo;
+      teamInfo = teamData.teamInfo;
 
       teamName.text = teamInfo.name.ToTitle();
       numberOfFans.text = teamInfo.fansCount + " fans";

@@ -84,6 +84,10 @@ namespace TabTale.RunnerCore.OlympicRun
                 AddState(TrackGeneratorObstacleUpdater);
                 AddState(TrackGeneratorTileUpdater);
                 AddState(TrackGeneratorSceneryUpdater);
+                if (GameController.Game.isTutorial)
+                {
+                    AddState(TutorialStage);
+                }
             }
         }
 

@@ -32,6 +32,8 @@ namespace TabTale.RunnerCore.OlympicRun
             base.Subscribe();
             EventManager.Events.showMessage += OnShowMessage;
             EventManager.Events.gameStateChanged += OnGameStateChanged;
+            EventManager.Events.obstacleHit += OnObstacleHit;
+            EventManager.Events.playerJumped += OnPlayerJumped;
         }
 
         public override void Unsubscribe()
@@ -39,6 +41,8 @@ namespace TabTale.RunnerCore.OlympicRun
             base.Unsubscribe();
             EventManager.Events.showMessage -= OnShowMessage;
             EventManager.Events.gameStateChanged -= OnGameStateChanged;
+            EventManager.Events.obstacleHit -= OnObstacleHit;
+            EventManager.Events.playerJumped -= OnPlayerJumped;
         }
 
         private void OnShowMessage(string value, float duration)
