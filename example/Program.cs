@@ -10,14 +10,15 @@ namespace Example
 		public static int Main(string[] args)
 		{
 			RuntimePlatform? platform = null;
-			for (int i = 0; i + 1 < args.Length; i += 2)
+			int seed;
+			for (int i = 0; i < args.Length; i += 2)
 			{
-				if (args[i] == "--seed") UnityEngine.Random.InitState(int.Parse(args[i + 1]));
-				else if (args[i] == "--platform" && args[i + 1] == "iphone") platform = RuntimePlatform.IPhonePlayer;
-				else if (args[i] == "--platform" && args[i + 1] == "android") platform = RuntimePlatform.Android;
+				string value = i + 1 < args.Length ? args[i + 1] : "";
+				if (args[i] == "--seed" && int.TryParse(value, out seed)) UnityEngine.Random.InitState(seed);
+				else if (args[i] == "--platform" && (value == "iphone" || value == "android"))
+					platform = value == "iphone" ? RuntimePlatform.IPhonePlayer : RuntimePlatform.Android;
 				else { Console.Error.WriteLine("usage: Example [--seed N] [--platform iphone|android]"); return 2; }
 			}
-			if (args.Length % 2 != 0) { Console.Error.WriteLine("usage: Example [--seed N] [--platform iphone|android]"); return 2; }
 			var commands = new Commands(Scene.Build(platform));
 			string line;
 			while ((line = Console.ReadLine()) != null) commands.Run(line);

@@ -11,7 +11,7 @@ using TabTale.RunnerCore.OlympicRun;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using Object = UnityEngine.Object;
+using Range = TabTale.RunnerCore.OlympicRun.Range;
 
 namespace Example
 {
@@ -22,26 +22,28 @@ namespace Example
 		public GameController Game;
 		public PlayerController Player;
 		public List<NpcController> Npcs = new List<NpcController>();
-		public Track Track;
-		public FinishLine Finish;
-		public CameraController Camera;
-		public TransitionScreen Transition;
-		public TrackCanvasView Messages;
-		public CharacterSelection Characters;
-		public UnlockButtonView Unlock;
-		public NotificationView Notifications;
-		public GiftButtonView Gift;
-		public GiftUnlockView GiftUnlock;
-		public VideoRewardButtonView Video;
-		public PregameLeaderboard Pregame;
-		public EndScreenCountryView EndCountry;
-		public LeaderboardView Leaderboard;
-		public GameObject LeaderboardScreen;
-		public TutorialPanel Tutorial;
+		public Track Track; public FinishLine Finish; public CameraController Camera; public TrackCanvasView Messages;
+		public TransitionScreen Transition; public TutorialPanel Tutorial; public PregameLeaderboard Pregame;
+		public CharacterSelection Characters; public UnlockButtonView Unlock;
+		public NotificationView Notifications; public GiftButtonView Gift; public GiftUnlockView GiftUnlock; public VideoRewardButtonView Video;
+		public EndScreenCountryView EndCountry; public LeaderboardView Leaderboard; public GameObject LeaderboardScreen;
 		public List<FlagButton> FlagButtons = new List<FlagButton>();
 		public List<Paralax> Backgrounds = new List<Paralax>();
 		/// <summary>Full-screen buttons, topmost first: a tap that does not move clicks the first active one.</summary>
 		public List<Button> TapTargets = new List<Button>();
+		/// <summary>Screens drawn over the tap targets: while one is shown a tap reaches no tap target.</summary>
+		public List<GameObject> Overlays = new List<GameObject>();
+		/// <summary>Screens kept active but not drawn (a disabled Canvas in Unity): their scripts run, nothing shows.</summary>
+		public HashSet<GameObject> Undrawn = new HashSet<GameObject>();
+
+		/// <summary>Active and drawn: what a player sees and can touch.</summary>
+		public bool Shown(GameObject go)
+		{
+			if (!go.activeInHierarchy) return false;
+			for (var t = go.transform; t != null; t = t.parent)
+				if (Undrawn.Contains(t.gameObject)) return false;
+			return true;
+		}
 	}
 
 	public static class Scene
@@ -69,8 +71,8 @@ namespace Example
 			canvas = Part("Canvas", null, go => go.AddComponent<RectTransform>()).transform;
 			s.Transition = TransitionPart();
 			s.Player = Runner<PlayerController>("Player", 0f);
-			foreach (float x in new[] { -6f, -3f, 3f, 6f })
-				s.Npcs.Add(Runner<NpcController>("Npc" + (s.Npcs.Count + 1), x));
+			foreach (var (x, chance) in new[] { (-6f, 20), (-3f, 35), (3f, 50), (6f, 65) })
+				s.Npcs.Add(Runner<NpcController>("Npc" + (s.Npcs.Count + 1), x, chance));   // each its own pace
 			s.Camera = CameraRig();
 			s.Track = TrackPart();
 			s.Finish = FinishPart();
@@ -89,6 +91,7 @@ namespace Example
 			EndPanel();
 			s.Game = GameControllerPart();
 			LeaderboardPart();   // its OnRegister reads GameController.Game
+			s.Overlays.AddRange(new[] { s.GiftUnlock.gameObject, s.Characters.screen.gameObject, s.LeaderboardScreen });
 			return s;
 		}
 
@@ -126,9 +129,8 @@ namespace Example
 				Host.AddAsset(pair.Item1, label);
 			}
 			var login = Host.CreatePrefab("LeaderboardFacebookLoginButton");
-			var loginButton = login.AddComponent<Button>();
 			Label("Label", login.transform, "LOG IN WITH FACEBOOK");
-			Host.AddAsset("UI/LeaderboardFacebookLoginButton", loginButton);
+			Host.AddAsset("UI/LeaderboardFacebookLoginButton", login.AddComponent<Button>());
 
 			// Every character model the data names, each with an Animator on its root.
 			var items = BaseContext.Current.injectionBinder.GetInstance<ItemConfigModel>().GetAllItems();
@@ -167,7 +169,7 @@ namespace Example
 		}
 
 		/// <summary>A runner: the root moves forward; the "Body" child carries the collider and is lifted by jumps.</summary>
-		static T Runner<T>(string name, float x) where T : PlayerController
+		static T Runner<T>(string name, float x, int perfectChance = 0) where T : PlayerController
 		{
 			bool player = typeof(T) == typeof(PlayerController);
 			return Part(name, null, go =>
@@ -178,8 +180,7 @@ namespace Example
 				body.AddComponent<Rigidbody>();
 				body.AddComponent<CollisionDetector>();
 				Child("Shadow", go.transform);
-				var flag = Child("Flag", go.transform);
-				flag.transform.localPosition = new Vector3(0f, 4f, 0f);
+				var flag = Child("Flag", go.transform, new Vector3(0f, 4f, 0f));
 				flag.AddComponent<SpriteRenderer>();
 				flag.AddComponent<FlagView>().playersFlag = player;
 				if (player)
@@ -193,7 +194,7 @@ namespace Example
 				r.jumpDuration = 0.6f;
 				r.jumpCurve = Curve(0, 0, 0.25f, 0.75f, 0.5f, 1, 0.75f, 0.75f, 1, 0);
 				r.rotateCurve = Curve(0, 0, 1, 1);
-				if (r is NpcController npc) npc.perfectChance = 50;
+				if (r is NpcController npc) npc.perfectChance = perfectChance;
 			}).GetComponent<T>();
 		}
 
@@ -207,7 +208,7 @@ namespace Example
 				cam.orthographicSize = 7f;
 				Child("PerfectFx", go.transform).AddComponent<ParticleSystem>();
 				var c = go.AddComponent<CameraController>();
-				c.zoomRange = new TabTale.RunnerCore.OlympicRun.Range(6f, 10f);
+				c.zoomRange = new Range(6f, 10f);
 			}).GetComponent<CameraController>();
 		}
 
@@ -215,9 +216,9 @@ namespace Example
 		{
 			return Part("Track", null, go => go.AddComponent<Track>().obstacleDescriptions = new[]
 			{
-				Obstacle("Hurdle", false, "HurdleBreak", 0.3f, 1f),
-				Obstacle("Pool", true, "Splash", 0.2f, 0.5f),
-				Obstacle("HighHurdle", false, "HurdleBreak", 0.4f, 1.5f),
+				Desc("Hurdle", false, "HurdleBreak", 0.3f, 1f),
+				Desc("Pool", true, "Splash", 0.2f, 0.5f),
+				Desc("HighHurdle", false, "HurdleBreak", 0.4f, 1.5f),
 			}).GetComponent<Track>();
 		}
 
@@ -243,11 +244,7 @@ namespace Example
 
 		static void TopScoreLine()
 		{
-			Part("TopScoreLine", null, go =>
-			{
-				Label("Label", go.transform, "");
-				go.AddComponent<TopScoreLineView>();
-			});
+			Part("TopScoreLine", null, go => { Label("Label", go.transform, ""); go.AddComponent<TopScoreLineView>(); });
 		}
 
 		static void Backgrounds()
@@ -279,10 +276,7 @@ namespace Example
 				v.playerName = Label("PlayerName", go.transform, "");
 				v.profileImage = Img("Avatar", go.transform);
 			});
-			Part("Version", canvas, go =>
-			{
-				Label(null, go.transform, "").gameObject.AddComponent<VersionView>();
-			});
+			Part("Version", canvas, go => Label(null, go.transform, "").gameObject.AddComponent<VersionView>());
 		}
 
 		static TutorialPanel TutorialPart()
@@ -306,18 +300,14 @@ namespace Example
 				go.transform.position = new Vector3(0f, -200f, 0f);   // a stage away from the track
 				var cs = go.AddComponent<CharacterSelection>();
 				cs.center = Child("Center", go.transform).transform;
-				cs.slider = Child("Slider", go.transform).transform;
-				cs.slider.localPosition = new Vector3(0f, 0f, 12f);
+				cs.slider = Child("Slider", go.transform, new Vector3(0f, 0f, 12f)).transform;
 				cs.cameraHolder = Child("CameraHolder", go.transform).transform;
 				cs.selectionCamera = Child("SelectionCamera", cs.cameraHolder).AddComponent<Camera>();
 				cs.cameraEaseType = Curve(0, 0, 1, 1);
-				var ui = Child("UICamera", go.transform);
-				ui.transform.localPosition = new Vector3(0f, -300f, -10f);
-				cs.uiCamera = ui.AddComponent<Camera>();
+				cs.uiCamera = Child("UICamera", go.transform, new Vector3(0f, -300f, -10f)).AddComponent<Camera>();
 				cs.uiCamera.orthographic = true;
-				var validator = Child("SelectionValidator", go.transform);   // the drag area the UI camera sees
-				validator.transform.localPosition = new Vector3(0f, -300f, 0f);
-				Box(validator, Vector3.zero, new Vector3(2000f, 2000f, 1f));
+				// The drag area the UI camera sees.
+				Box(Child("SelectionValidator", go.transform, new Vector3(0f, -300f, 0f)), Vector3.zero, new Vector3(2000f, 2000f, 1f));
 				cs.screen = screen;
 				Button("Close", screen, cs.HideScreen, "BACK");
 
@@ -326,13 +316,11 @@ namespace Example
 				u.btnUnlock = Button("Unlock", screen, null, null);
 				u.btnUnlockPriceText = Label("Price", u.btnUnlock.transform, "--");
 				u.btnSelect = Button("Select", screen, null, "SELECT");
-				u.btnSelected = Img("Selected", screen);
-				Label("Label", u.btnSelected.transform, "SELECTED");
+				u.btnSelected = Labelled("Selected", screen, "SELECTED").gameObject.AddComponent<Image>();
 				u.btnOffline = Button("Offline", screen, null, "OFFLINE");
 				u.btnLocked = Button("Locked", screen, null, "LOCKED");
 				u.btnFacebook = Button("Facebook", screen, null, "UNLOCK WITH FACEBOOK");
-				u.NoInternetPanel = Ui("NoInternetPanel", screen);
-				Label("Label", u.NoInternetPanel, "PURCHASE FAILED");
+				u.NoInternetPanel = Labelled("NoInternetPanel", screen, "PURCHASE FAILED");
 				var panel = u.NoInternetPanel.gameObject;
 				Button("Ok", u.NoInternetPanel, () => panel.SetActive(false), "OK");
 				panel.SetActive(false);
@@ -404,10 +392,8 @@ namespace Example
 		{
 			var g = t.gameObject.AddComponent<GiftButtonView>();
 			g.gift = Button("Gift", t, g.OnClick, null);
-			g.onStyle = Ui("GiftOn", g.gift.transform);
-			Label("Label", g.onStyle, "FREE GIFT!");
-			g.offStyle = Ui("GiftOff", g.gift.transform);
-			Label("Label", g.offStyle, "NEXT GIFT IN");
+			g.onStyle = Labelled("GiftOn", g.gift.transform, "FREE GIFT!");
+			g.offStyle = Labelled("GiftOff", g.gift.transform, "NEXT GIFT IN");
 			g.giftCounter = Label("GiftTimer", t, "");
 			g.giftUnlock = s.GiftUnlock;
 			return g;
@@ -417,8 +403,7 @@ namespace Example
 		{
 			var v = t.gameObject.AddComponent<VideoRewardButtonView>();
 			v.btn = Button("Video", t, null, null);
-			v.onStyle = Ui("VideoOn", v.btn.transform);
-			Label("Label", v.onStyle, "WATCH A VIDEO FOR COINS");
+			v.onStyle = Labelled("VideoOn", v.btn.transform, "WATCH A VIDEO FOR COINS");
 			v.offStyle = Ui("VideoOff", v.btn.transform);
 			v.textCoins = Label("VideoCoins", v.offStyle, "");
 			v.coinsBurst = Child("CoinsBurst", t).AddComponent<ParticleSystem>();
@@ -441,20 +426,16 @@ namespace Example
 					item.placeNumber = Label("Place", t, "");
 					item.countryFlag = Img("Flag", t);
 					item.countryName = Label("Country", t, "");
-					SetField(item, "noneArrow", Img("NoChange", t));
-					SetField(item, "redArrow", Img("Down", t));
-					SetField(item, "greenArrow", Img("Up", t));
+					SetField(item, "noneArrow", Labelled("Same", t, "SAME").gameObject.AddComponent<Image>());
+					SetField(item, "redArrow", Labelled("Down", t, "DOWN").gameObject.AddComponent<Image>());
+					SetField(item, "greenArrow", Labelled("Up", t, "UP").gameObject.AddComponent<Image>());
 					SetField(item, "rateText", Label("Rate", t, ""));
 					item.metersCounter = Label("Meters", t, "");
 					item.gameObject.SetActive(false);
 					return item;
 				}).ToArray();
-				p.platformPlaces = Enumerable.Range(1, 4).Select(i =>
-				{
-					var place = Child("Place" + i, podium).transform;
-					place.localPosition = new Vector3((i - 2.5f) * 2f, i == 4 ? 0f : 1.5f - 0.4f * i, 0f);
-					return place;
-				}).ToArray();
+				p.platformPlaces = Enumerable.Range(1, 4)
+					.Select(i => Child("Place" + i, podium, new Vector3((i - 2.5f) * 2f, i == 4 ? 0f : 1.5f - 0.4f * i, 0f)).transform).ToArray();
 			}).GetComponent<PregameLeaderboard>();
 		}
 
@@ -500,15 +481,7 @@ namespace Example
 				Label("TotalScore", p, "").gameObject.AddComponent<TotalScoreView>();
 				var view = Ui("CountryScore", p);
 				var e = view.gameObject.AddComponent<EndScreenCountryView>();
-				var team = Ui("Team", view);
-				var info = team.gameObject.AddComponent<TabTale.RunnerCore.OlympicRun.PlayerInfoView>();
-				info.panel = Img("Panel", team);
-				info.icon = Img("Flag", team);
-				info.place = Label("Place", team, "");
-				info.name = Label("Name", team, "");
-				info.score = Label("Score", team, "");
-				info.type = Label("Unit", team, "");
-				e.infoView = info;
+				e.infoView = InfoRow(Ui("Team", view).gameObject);
 				e.score = Label("TeamScoreLabel", view, "TEAM SCORE");
 				e.totalScore = Label("TotalDistance", view, "");
 				e.meters = Child("Meters", view).AddComponent<ParticleSystem>();
@@ -525,16 +498,18 @@ namespace Example
 				var g = go.AddComponent<GameController>();
 				g.flags = FlagMapper.FlagAlpha3.Select(MakeSprite).ToArray();   // FlagMapper's index order
 				g.gameLogo = MakeSprite("Logo");
-				g.speedRange = new TabTale.RunnerCore.OlympicRun.Range(10f, 16f);
-				g.goalDistanceRange = new TabTale.RunnerCore.OlympicRun.Range(180f, 195f);   // reachable: four rows to clear
+				g.speedRange = new Range(10f, 16f);
+				g.goalDistanceRange = new Range(180f, 195f);   // reachable: four rows to clear
 				g.goalDistance = 190f;
 			}).GetComponent<GameController>();
 		}
 
 		static void LeaderboardPart()
 		{
+			// Always active (its signals refresh the tab labels after every race), drawn only while opened.
 			var go = Ui("LeaderboardScreen", canvas).gameObject;
-			go.SetActive(false);   // opened by the Leaderboard buttons
+			go.SetActive(false);
+			s.Undrawn.Add(go);
 			var lv = go.AddComponent<LeaderboardView>();
 			Toggle[] toggles = new[] { ("Global", "GLOBAL"), ("Country", ""), ("Friends", "FRIENDS") }.Select(p =>
 			{
@@ -554,33 +529,35 @@ namespace Example
 			lv.friendsToggle = toggles[2];
 			lv.scrollView = Ui("Scroll", go.transform).gameObject.AddComponent<ScrollRect>();
 			lv.content = Ui("Content", lv.scrollView.transform);
-			lv.playerInfoViewPrefab = LeaderboardRow();
+			lv.playerInfoViewPrefab = InfoRow(Host.CreatePrefab("LeaderboardRow"));
 			lv.gold = MakeSprite("Gold");
 			lv.silver = MakeSprite("Silver");
 			lv.bronze = MakeSprite("Bronze");
 			lv.player = MakeSprite("PlayerRow");
 			lv.other = MakeSprite("OtherRow");
 			lv.avatar = MakeSprite("Avatar");
-			Button("Close", go.transform, () => go.SetActive(false), "CLOSE");
+			Button("Close", go.transform, () => s.Undrawn.Add(go), "CLOSE");
 
 			var flags = Ui("Flags", go.transform);
-			foreach (var alpha3 in FlagMapper.FlagAlpha3.Take(10))
+			foreach (var alpha2 in new[] { "US", "GB", "DE", "FR", "BR", "JP", "IL", "CN", "IT", "ES" })
 			{
-				var f = Ui("Flag" + alpha3, flags).gameObject;
+				var country = FlagMapper.FromAlpha2(alpha2);
+				var f = Ui("Flag" + country.Alpha3, flags).gameObject;
 				f.AddComponent<Image>();
 				f.AddComponent<Button>();
 				var button = f.AddComponent<FlagButton>();
-				button.SetCountry(FlagMapper.FromAlpha3(alpha3));
+				button.SetCountry(country);
 				s.FlagButtons.Add(button);
 			}
 			Button("Join", go.transform, null, "JOIN TEAM").gameObject.AddComponent<JoinTeamButtonView>();
 			s.Leaderboard = lv;
 			s.LeaderboardScreen = go;
+			go.SetActive(true);
 		}
 
-		static TabTale.RunnerCore.OlympicRun.PlayerInfoView LeaderboardRow()
+		/// <summary>A row of a leaderboard (place, flag, name, score, unit) on its panel image.</summary>
+		static TabTale.RunnerCore.OlympicRun.PlayerInfoView InfoRow(GameObject go)
 		{
-			var go = Host.CreatePrefab("LeaderboardRow");
 			go.AddComponent<RectTransform>();
 			var row = go.AddComponent<TabTale.RunnerCore.OlympicRun.PlayerInfoView>();
 			row.panel = go.AddComponent<Image>();
@@ -595,7 +572,7 @@ namespace Example
 		/// <summary>What the leaderboard buttons do in the scene: show the screen and refresh it.</summary>
 		static void OpenLeaderboard()
 		{
-			s.LeaderboardScreen.SetActive(true);
+			s.Undrawn.Remove(s.LeaderboardScreen);
 			s.Leaderboard.HackRefresh();
 		}
 
@@ -631,11 +608,11 @@ namespace Example
 			Button(name, parent, null, name.ToUpperInvariant()).gameObject.AddComponent<ButtonGameStateRequestView>().stateToRequest = state;
 		}
 
-		static GameObject Child(string name, Transform parent)
+		static GameObject Child(string name, Transform parent, Vector3 at = default(Vector3))
 		{
 			var go = new GameObject(name);
 			go.transform.SetParent(parent);
-			go.transform.localPosition = Vector3.zero;
+			go.transform.localPosition = at;
 			return go;
 		}
 
@@ -645,6 +622,14 @@ namespace Example
 			var rt = go.AddComponent<RectTransform>();
 			rt.SetParent(parent);
 			rt.localPosition = Vector3.zero;
+			return rt;
+		}
+
+		/// <summary>A UI object with a "Label" child showing text.</summary>
+		static RectTransform Labelled(string name, Transform parent, string text)
+		{
+			var rt = Ui(name, parent);
+			Label("Label", rt, text);
 			return rt;
 		}
 
@@ -663,9 +648,7 @@ namespace Example
 		/// <summary>A button with its inspector click target (none when the script wires it) and a label.</summary>
 		static Button Button(string name, Transform parent, UnityAction onClick, string label)
 		{
-			var b = Button(Ui(name, parent).gameObject, onClick);
-			if (label != null) Label("Label", b.transform, label);
-			return b;
+			return Button((label != null ? Labelled(name, parent, label) : Ui(name, parent)).gameObject, onClick);
 		}
 
 		static Button Button(GameObject go, UnityAction onClick)
@@ -684,7 +667,7 @@ namespace Example
 
 		static void Asset(string path, string name) { Host.AddAsset(path, Host.CreatePrefab(name)); }
 
-		static ObstacleDescription Obstacle(string visual, bool persistant, string fx, float shake, float height)
+		static ObstacleDescription Desc(string visual, bool persistant, string fx, float shake, float height)
 		{
 			return new ObstacleDescription { visualKey = visual, persistant = persistant, fxKey = fx, shakeDuration = shake, obstacleHeight = height };
 		}

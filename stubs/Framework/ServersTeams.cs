@@ -1,6 +1,6 @@
 // Stand-in for the outside team and leaderboard server: in-process, teams seeded from Data/Teams.json;
-// the player's TOTAL_SCORE progress adds to the score of the team they are in. Answers at once while
-// online; offline, a request gets no answer.
+// the player's TOTAL_SCORE progress adds to the score of the team they are in. Answers on the next
+// frame while online, as a network would; offline, a request gets no answer.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -34,9 +34,7 @@ namespace TabTale
 
 		public IPromise<List<TeamData>> GetTopTeams(bool refresh)
 		{
-			if (teamStateModel.PlayerHasATeam())
-				Team(teamStateModel.GetTeamId());
-			return Answer(() => _teams.Select(Report).OrderByDescending(x => x.score).ToList());
+			return Answer(() => Teams.Select(Report).OrderByDescending(x => x.score).ToList());
 		}
 
 		public IPromise<TeamData> GetTeamData(string teamId)
@@ -77,20 +75,33 @@ namespace TabTale
 
 		IPromise<T> Answer<T>(Func<T> answer)
 		{
-			return networkCheck.HasInternetConnection() ? Promise<T>.Resolved(answer()) : new Promise<T>();
+			var promise = new Promise<T>();
+			if (!networkCheck.HasInternetConnection())
+				return promise;
+			Action reply = null;
+			reply = () =>
+			{
+				GameApplication.Instance.onUpdate -= reply;
+				promise.Resolve(answer());
+			};
+			GameApplication.Instance.onUpdate += reply;
+			return promise;
 		}
 
 		/// <summary>The team with that id ("": this machine's region); a country the seed lacks gets a new empty team.</summary>
+		List<TeamData> Teams
+		{
+			get { return _teams ?? (_teams = TeamSeed.Load()); }
+		}
+
 		TeamData Team(string teamId)
 		{
-			if (_teams == null)
-				_teams = TeamSeed.Load();
 			string id = (string.IsNullOrEmpty(teamId) ? RegionalService.RegionAlpha2() : teamId).ToUpperInvariant();
-			TeamData team = _teams.FirstOrDefault(x => x.id == id);
+			TeamData team = Teams.FirstOrDefault(x => x.id == id);
 			if (team == null)
 			{
 				team = new TeamData { id = id, teamInfo = new TeamInfo { name = RegionalService.EnglishName(id), countryId = id } };
-				_teams.Add(team);
+				Teams.Add(team);
 			}
 			return team;
 		}
