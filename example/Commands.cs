@@ -69,7 +69,7 @@ namespace Example
 					case "pause": Host.SetApplicationPause(true); return true;
 					case "resume": Host.SetApplicationPause(false); return true;
 					case "net": Get<NetworkCheck>().SetConnection(arg == "on"); return true;
-					case "ads": Get<RewardedAds>().SetReady(arg == "on"); return true;
+					case "ads": ((RewardedAds)Get<IRewardedAds>()).SetReady(arg == "on"); return true;
 					case "skip": Get<ServerTime>().Skip(TimeSpan.FromSeconds(double.Parse(arg, CultureInfo.InvariantCulture))); return true;
 					case "name": Get<SetPlayerNameSignal>().Dispatch(string.Join(" ", a.Skip(1))); return true;
 					case "show": Show(); return true;

@@ -307,7 +307,7 @@ namespace Example
 				cs.uiCamera = Child("UICamera", go.transform, new Vector3(0f, -300f, -10f)).AddComponent<Camera>();
 				cs.uiCamera.orthographic = true;
 				// The drag area the UI camera sees.
-				Box(Child("SelectionValidator", go.transform, new Vector3(0f, -300f, 0f)), Vector3.zero, new Vector3(2000f, 2000f, 1f));
+				Box(Child("SelectionValidator", go.transform, new Vector3(0f, -300f, 0f)), Vector3.zero, new Vector3(2000f, 600f, 1f));
 				cs.screen = screen;
 				Button("Close", screen, cs.HideScreen, "BACK");
 
