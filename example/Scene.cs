@@ -451,7 +451,7 @@ namespace Example
 				tick.SetActive(false);
 				gc.gameObject.AddComponent<GameCenterConnectView>().tick = tick;
 				Button("GooglePlay", p, null, "GOOGLE PLAY").gameObject.AddComponent<GooglePlayConnectView>();
-				Button("Privacy", p, null, "PRIVACY").gameObject.AddComponent<ButtonUrlView>().url = "https://example.com/olympic-run/privacy";
+				Button("Privacy", p, null, "PRIVACY").gameObject.AddComponent<ButtonUrlView>().url = "https://example.com/privacy";
 			});
 		}
 

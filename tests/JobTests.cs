@@ -586,7 +586,7 @@ namespace Tests
 			Start();
 			Assert.False(Find("GameCenter").activeSelf || Find("GooglePlay").activeSelf);
 			Run("click Privacy");
-			Assert.Contains("OpenURL: https://example.com/olympic-run/privacy", Printed);
+			Assert.Contains("OpenURL: https://example.com/privacy", Printed);
 		}
 
 		[Fact]
