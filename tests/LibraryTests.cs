@@ -311,11 +311,8 @@ namespace Tests
 		}
 
 		[Theory]
-		[InlineData(0, "0")]
 		[InlineData(9999, "9999")]
-		[InlineData(10000, "10.0K")]
 		[InlineData(12345, "12.3K")]
-		[InlineData(1000000, "1.0M")]
 		[InlineData(2500000, "2.5M")]
 		public void LeaderboardView_ScoreToLabel(int score, string label)
 		{

@@ -29,7 +29,7 @@ using UnityEngine;
 
 namespace TabTale
 {
-	public class GameConfig
+	internal class GameConfig
 	{
 		public List<ItemConfigData> items = new List<ItemConfigData>();
 		public List<ItemData> inventory = new List<ItemData>();
@@ -49,7 +49,7 @@ namespace TabTale
 	}
 
 	/// <summary>The team server's seed: Data/Teams.json beside the program.</summary>
-	public static class TeamSeed
+	internal static class TeamSeed
 	{
 		/// <summary>A fresh list of fresh teams on every call.</summary>
 		public static List<TeamData> Load()
@@ -59,9 +59,9 @@ namespace TabTale
 	}
 
 	/// <summary>JSON reading and writing for the config loader and the persisted models (PlayerPrefs keys).</summary>
-	public static class ModelStore
+	internal static class ModelStore
 	{
-		public static readonly JsonSerializerOptions Json = new JsonSerializerOptions
+		static readonly JsonSerializerOptions Json = new JsonSerializerOptions
 		{
 			IncludeFields = true,
 			ReadCommentHandling = JsonCommentHandling.Skip,

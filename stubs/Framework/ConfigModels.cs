@@ -1,12 +1,11 @@
 // Stand-in for the outside framework's config models and their data classes: item, IAP, reward
 // and reward-item configs, served from the game's data file (see ConfigLoader.cs for its format).
-using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace TabTale
 {
-	public enum AssetType { Prefab, Image }
+	public enum AssetType { Prefab }
 
 	public enum DelayType { Days, Hours, Minutes }
 
@@ -34,7 +33,7 @@ namespace TabTale
 		public List<GenericPropertyData> properties = new List<GenericPropertyData>();
 	}
 
-	public class IAPConfigData
+	internal class IAPConfigData
 	{
 		public string id;
 		/// <summary>The store's product id.</summary>
@@ -81,7 +80,7 @@ namespace TabTale
 
 	public class IAPConfigModel
 	{
-		public IAPConfigData GetConfig(string iapConfigId)
+		internal IAPConfigData GetConfig(string iapConfigId)
 		{
 			return GameConfig.Load().iaps.FirstOrDefault(x => x.id == iapConfigId);
 		}
@@ -94,7 +93,7 @@ namespace TabTale
 		}
 
 		/// <summary>The IAP config selling a store product id (the billing stand-in reads its price).</summary>
-		public IAPConfigData GetConfigByIAPId(string iapId)
+		internal IAPConfigData GetConfigByIAPId(string iapId)
 		{
 			return GameConfig.Load().iaps.FirstOrDefault(x => x.iapId == iapId);
 		}

@@ -7,8 +7,6 @@ namespace TabTale
 {
 	public interface IGameApplication
 	{
-		InjectionBinder CrossContextBinder { get; }
-		event Action onUpdate;
 	}
 
 	/// <summary>
@@ -39,10 +37,10 @@ namespace TabTale
 		}
 
 		private readonly InjectionBinder _crossContextBinder = new InjectionBinder();
-		public InjectionBinder CrossContextBinder { get { return _crossContextBinder; } }
+		internal InjectionBinder CrossContextBinder { get { return _crossContextBinder; } }
 
 		/// <summary>Raised once per frame (services that poll subscribe to it).</summary>
-		public event Action onUpdate;
+		internal event Action onUpdate;
 
 		internal bool frameworkBound;
 
@@ -75,12 +73,10 @@ namespace TabTale
 		public static BaseContext Current { get; internal set; }
 
 		public InjectionBinder injectionBinder { get; private set; }
-		public CommandBinder commandBinder { get; private set; }
-		public MonoBehaviour contextView { get; private set; }
+		protected CommandBinder commandBinder { get; private set; }
 
 		public BaseContext(MonoBehaviour view)
 		{
-			contextView = view;
 			injectionBinder = new InjectionBinder(GameApplication.Instance.CrossContextBinder);
 			commandBinder = new CommandBinder(injectionBinder);
 			Current = this;

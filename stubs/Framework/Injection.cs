@@ -23,8 +23,6 @@ namespace TabTale
 			implementation = key;
 		}
 
-		public bool isCrossContext { get { return _owner.IsCrossContext; } }
-
 		public InjectionBinding To<U>()
 		{
 			if (!key.IsAssignableFrom(typeof(U)))
@@ -65,13 +63,12 @@ namespace TabTale
 		private readonly InjectionBinder _cross;
 
 		/// <param name="crossContextBinder">the shared binder; null makes this binder the cross-context one</param>
-		public InjectionBinder(InjectionBinder crossContextBinder = null)
+		internal InjectionBinder(InjectionBinder crossContextBinder = null)
 		{
 			_cross = crossContextBinder;
 		}
 
 		public InjectionBinder CrossContextBinder { get { return _cross ?? this; } }
-		internal bool IsCrossContext { get { return _cross == null; } }
 
 		internal void Put(InjectionBinding binding) { _bindings[binding.key] = binding; }
 		internal void Remove(InjectionBinding binding)
@@ -84,7 +81,7 @@ namespace TabTale
 		/// <summary>Binds T to itself (replacing any binding of T in this binder); chain To/ToSingleton/CrossContext.</summary>
 		public InjectionBinding Bind<T>() { return Bind(typeof(T)); }
 
-		public InjectionBinding Bind(Type key)
+		private InjectionBinding Bind(Type key)
 		{
 			var binding = new InjectionBinding(this, key);
 			Put(binding);
@@ -100,9 +97,9 @@ namespace TabTale
 		}
 
 		public void Unbind<T>() { Unbind(typeof(T)); }
-		public void Unbind(Type key) { _bindings.Remove(key); }
+		private void Unbind(Type key) { _bindings.Remove(key); }
 
-		public bool HasBinding(Type key) { return Find(key) != null; }
+		internal bool HasBinding(Type key) { return Find(key) != null; }
 
 		private InjectionBinding Find(Type key)
 		{
@@ -118,7 +115,7 @@ namespace TabTale
 		/// The bound instance (the shared one for a singleton, else a fresh injected one). An unbound concrete
 		/// class is made on demand as a fresh injected instance; an unbound interface or abstract type throws.
 		/// </summary>
-		public object GetInstance(Type key)
+		private object GetInstance(Type key)
 		{
 			var binding = Find(key);
 			if (binding == null)
@@ -158,7 +155,7 @@ namespace TabTale
 		}
 
 		/// <summary>Fills the [Inject] properties of target from the bindings, then calls its [PostConstruct] methods once.</summary>
-		public void Inject(object target) { Inject(target, null, null); }
+		internal void Inject(object target) { Inject(target, null, null); }
 
 		/// <summary>As Inject(target); properties whose type takes one of args (matched by argTypes, in order) get it.</summary>
 		internal void Inject(object target, Type[] argTypes, object[] args)
@@ -236,7 +233,7 @@ namespace TabTale
 		private readonly InjectionBinder _injector;
 		private readonly Dictionary<BaseSignal, CommandBinding> _bindings = new Dictionary<BaseSignal, CommandBinding>();
 
-		public CommandBinder(InjectionBinder injector)
+		internal CommandBinder(InjectionBinder injector)
 		{
 			_injector = injector;
 		}

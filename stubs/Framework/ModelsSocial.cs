@@ -26,8 +26,8 @@ namespace TabTale
 		const string Key = "TabTale.SocialState";
 		SocialStateData _state;
 
-		[Inject] public SocialProgressUpdatedSignal socialProgressUpdatedSignal { get; set; }
-		[Inject] public SocialImageReadySignal socialImageReadySignal { get; set; }
+		[Inject] internal SocialProgressUpdatedSignal socialProgressUpdatedSignal { get; set; }
+		[Inject] internal SocialImageReadySignal socialImageReadySignal { get; set; }
 
 		SocialStateData State { get { return _state ?? (_state = ModelStore.Load(Key, () => new SocialStateData())); } }
 
@@ -46,7 +46,7 @@ namespace TabTale
 		}
 
 		/// <summary>Used by the social stand-in on sign-in: SocialProgressUpdatedSignal, and SocialImageReadySignal(url) for a new picture.</summary>
-		public void SetState(SocialStateData state)
+		internal void SetState(SocialStateData state)
 		{
 			string oldImage = State.profileImage.value;
 			_state = ModelStore.Copy(state);
@@ -89,7 +89,7 @@ namespace TabTale
 		public int GetFriendTopScore(string id) { RelationshipStateData f = Find(id); return f != null ? f.topScore : 0; }
 
 		/// <summary>Replaces the friends list (the social stand-in calls it on sign-in).</summary>
-		public void SetFriends(IEnumerable<RelationshipStateData> friends)
+		internal void SetFriends(IEnumerable<RelationshipStateData> friends)
 		{
 			_state = ModelStore.Copy(friends.ToList());
 			ModelStore.Save(Key, _state);

@@ -9,14 +9,14 @@ namespace TabTale
 {
 	public enum MatchStatus { None, Playing, Won, Lost }
 
-	public enum Currency { Soft, Hard }
+	public enum Currency { Soft }
 
 	public class PlayerMatchData
 	{
 		public int score;
 	}
 
-	public class MatchStateData
+	internal class MatchStateData
 	{
 		public MatchStatus status = MatchStatus.None;
 		public PlayerMatchData player = new PlayerMatchData();
@@ -28,10 +28,10 @@ namespace TabTale
 		const string Key = "TabTale.MatchState";
 		MatchStateData _state;
 
-		[Inject] public ProgressStateModel progressStateModel { get; set; }
-		[Inject] public MatchScoreUpdatedSignal matchScoreUpdatedSignal { get; set; }
-		[Inject] public TopScoreSignal topScoreSignal { get; set; }
-		[Inject] public MatchEndSignal matchEndSignal { get; set; }
+		[Inject] internal ProgressStateModel progressStateModel { get; set; }
+		[Inject] internal MatchScoreUpdatedSignal matchScoreUpdatedSignal { get; set; }
+		[Inject] internal TopScoreSignal topScoreSignal { get; set; }
+		[Inject] internal MatchEndSignal matchEndSignal { get; set; }
 
 		MatchStateData State { get { return _state ?? (_state = ModelStore.Load(Key, () => new MatchStateData())); } }
 
@@ -73,7 +73,7 @@ namespace TabTale
 		public int value;
 	}
 
-	public class ProgressStateData
+	internal class ProgressStateData
 	{
 		public int topScore;
 		public Dictionary<string, int> progress = new Dictionary<string, int>();
@@ -89,7 +89,7 @@ namespace TabTale
 
 		public int GetTopScore() { return State.topScore; }
 
-		public void SetTopScore(int score)
+		internal void SetTopScore(int score)
 		{
 			State.topScore = score;
 			ModelStore.Save(Key, State);
@@ -130,7 +130,7 @@ namespace TabTale
 		const string Key = "TabTale.CurrencyState";
 		List<CurrencyStateData> _state;
 
-		[Inject] public UpdateCurrencySignal updateCurrencySignal { get; set; }
+		[Inject] internal UpdateCurrencySignal updateCurrencySignal { get; set; }
 
 		List<CurrencyStateData> State { get { return _state ?? (_state = ModelStore.Load(Key, () => new List<CurrencyStateData>())); } }
 
@@ -180,7 +180,7 @@ namespace TabTale
 		}
 
 		/// <summary>Grants an item (not in use); owning it already changes nothing.</summary>
-		public void AddItem(string itemConfigId)
+		internal void AddItem(string itemConfigId)
 		{
 			if (State.Any(x => x.itemConfigId == itemConfigId))
 				return;
@@ -220,7 +220,7 @@ namespace TabTale
 			return State.TryGetValue(id, out date) ? date : DateTime.SpecifyKind(DateTime.MinValue, DateTimeKind.Utc);
 		}
 
-		public void SetLastRewardedDate(string id, DateTime date)
+		internal void SetLastRewardedDate(string id, DateTime date)
 		{
 			State[id] = date;
 			ModelStore.Save(Key, State);

@@ -10,13 +10,11 @@ namespace RSG
 		void Done(Action<T> onResolved);
 	}
 
-	public class Promise<T> : IPromise<T>
+	internal class Promise<T> : IPromise<T>
 	{
 		private List<Action<T>> _callbacks = new List<Action<T>>();
 		private bool _resolved;
 		private T _value;
-
-		public bool IsResolved { get { return _resolved; } }
 
 		public static Promise<T> Resolved(T value)
 		{

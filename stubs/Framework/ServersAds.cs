@@ -1,6 +1,5 @@
 // Stand-in for the outside ad network: a rewarded-video ad that is ready (while online) and reports
 // itself watched, and interstitials that print that one was requested.
-using TabTale;
 using UnityEngine;
 
 namespace TabTale.Publishing
@@ -18,12 +17,12 @@ namespace TabTale.Publishing
 	{
 		bool _ready = true;
 
-		[Inject] public RequestRewardedAdsSignal requestRewardedAdsSignal { get; set; }
-		[Inject] public RewardedAdWillShowSignal rewardedAdWillShowSignal { get; set; }
-		[Inject] public NetworkCheck networkCheck { get; set; }
+		[Inject] internal RequestRewardedAdsSignal requestRewardedAdsSignal { get; set; }
+		[Inject] internal RewardedAdWillShowSignal rewardedAdWillShowSignal { get; set; }
+		[Inject] internal NetworkCheck networkCheck { get; set; }
 
 		[PostConstruct]
-		public void Init()
+		internal void Init()
 		{
 			requestRewardedAdsSignal.AddListener(OnRequest);
 		}
@@ -51,7 +50,7 @@ namespace TabTale.Publishing
 	}
 
 	/// <summary>Prints "Ads: interstitial requested" on each RequestInterstitialSignal.</summary>
-	public class InterstitialAds
+	internal class InterstitialAds
 	{
 		[Inject] public RequestInterstitialSignal requestInterstitialSignal { get; set; }
 

@@ -22,9 +22,9 @@ namespace TabTale
 		const string AvatarPng = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8DwHwAFBQIAX8jx0gAAAABJRU5ErkJggg==";
 		static readonly string[] FriendNames = { "Alex Runner", "Maya Sprint", "Tom Hurdle" };
 
-		[Inject] public SocialStateModel socialStateModel { get; set; }
-		[Inject] public RelationshipStateModel relationshipStateModel { get; set; }
-		[Inject] public SocialNetworkLoginCompletedSignal socialNetworkLoginCompletedSignal { get; set; }
+		[Inject] internal SocialStateModel socialStateModel { get; set; }
+		[Inject] internal RelationshipStateModel relationshipStateModel { get; set; }
+		[Inject] internal SocialNetworkLoginCompletedSignal socialNetworkLoginCompletedSignal { get; set; }
 
 		public bool IsLoggedIn { get; private set; }
 		public string UserName { get; private set; }
@@ -65,7 +65,7 @@ namespace TabTale
 	}
 
 	/// <summary>No platform account here: Init answers SocialServiceAuthenticateSignal(false, "not signed in").</summary>
-	public class SocialService : ISocialService
+	internal class SocialService : ISocialService
 	{
 		[Inject] public SocialServiceAuthenticateSignal socialServiceAuthenticateSignal { get; set; }
 

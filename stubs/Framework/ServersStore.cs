@@ -32,10 +32,10 @@ namespace TabTale.Plugins.Ilrd
 	{
 		PurchaseIAPResultCode? _nextAnswer;
 
-		[Inject] public ItemConfigModel itemConfigModel { get; set; }
-		[Inject] public IAPConfigModel iapConfigModel { get; set; }
-		[Inject] public InventoryStateModel inventoryStateModel { get; set; }
-		[Inject] public NetworkCheck networkCheck { get; set; }
+		[Inject] internal ItemConfigModel itemConfigModel { get; set; }
+		[Inject] internal IAPConfigModel iapConfigModel { get; set; }
+		[Inject] internal InventoryStateModel inventoryStateModel { get; set; }
+		[Inject] internal NetworkCheck networkCheck { get; set; }
 
 		/// <summary>Test knob: the answer of the next purchase only (the default answer is Failed).</summary>
 		public void AnswerNextPurchase(PurchaseIAPResultCode code) { _nextAnswer = code; }
@@ -63,7 +63,7 @@ namespace TabTale
 	}
 
 	/// <summary>Prices from the game's IAP configs (their "price").</summary>
-	public class BillingService : IBillingService
+	internal class BillingService : IBillingService
 	{
 		[Inject] public IAPConfigModel iapConfigModel { get; set; }
 

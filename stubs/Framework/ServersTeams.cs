@@ -19,7 +19,7 @@ namespace TabTale
 		IPromise<TeamStateData> JoinTeam(string teamId);
 	}
 
-	public class TeamSyncService : ITeamSyncService
+	internal class TeamSyncService : ITeamSyncService
 	{
 		const string ScoreKey = "TOTAL_SCORE";
 		static readonly string[] PlayerNames = { "Ana", "Ben", "Chen", "Dana", "Eli", "Fatima", "Goran", "Hana", "Ivo", "Jules" };

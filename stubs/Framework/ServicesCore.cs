@@ -156,7 +156,7 @@ namespace TabTale
 
 	/// <summary>The device back button is the Escape key here: each press asks the listeners, newest first, until one
 	/// handles it.</summary>
-	public class BackButtonService : IBackButtonService
+	internal class BackButtonService : IBackButtonService
 	{
 		readonly List<IBackButtonListener> _listeners = new List<IBackButtonListener>();
 

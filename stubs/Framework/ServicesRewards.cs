@@ -13,9 +13,9 @@ namespace TabTale
 	{
 		[Inject] public RewardConfigModel rewardConfigModel { get; set; }
 		[Inject] public RewardStateModel rewardStateModel { get; set; }
-		[Inject] public RewardItemConfigModel rewardItemConfigModel { get; set; }
-		[Inject] public CurrencyStateModel currencyStateModel { get; set; }
-		[Inject] public ServerTime serverTime { get; set; }
+		[Inject] internal RewardItemConfigModel rewardItemConfigModel { get; set; }
+		[Inject] internal CurrencyStateModel currencyStateModel { get; set; }
+		[Inject] internal ServerTime serverTime { get; set; }
 
 		/// <summary>When the reward is next due (UTC): the last reward date plus the first delay; MinValue if never given.</summary>
 		internal DateTime NextRewardTime(string id)
@@ -109,14 +109,14 @@ namespace TabTale
 		const string GiftsConfigId = "gifts";
 		Dictionary<string, DateTime> _ends;
 
-		[Inject] public ServerTime serverTime { get; set; }
-		[Inject] public RewardService rewardService { get; set; }
-		[Inject] public TimerLoopCompleteSignal timerLoopCompleteSignal { get; set; }
+		[Inject] internal ServerTime serverTime { get; set; }
+		[Inject] internal RewardService rewardService { get; set; }
+		[Inject] internal TimerLoopCompleteSignal timerLoopCompleteSignal { get; set; }
 
 		public string RewardTimerID { get { return GiftsConfigId; } }
 
 		[PostConstruct]
-		public void Init()
+		internal void Init()
 		{
 			_ends = ModelStore.Load(Key, () => new Dictionary<string, DateTime>());
 			GameApplication.Instance.onUpdate += Tick;

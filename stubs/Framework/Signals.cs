@@ -16,23 +16,16 @@ namespace TabTale
 		/// <summary>The payload types, in Dispatch order (used to inject commands by type).</summary>
 		internal abstract Type[] ArgTypes { get; }
 
-		public int listenerCount { get { return _listeners.Count; } }
-
-		protected void Add(Delegate listener)
+		private protected void Add(Delegate listener)
 		{
 			if (listener != null && !_listeners.Contains(listener))
 				_listeners.Add(listener);
 		}
 
-		protected void Remove(Delegate listener)
+		private protected void Remove(Delegate listener)
 		{
 			if (listener != null)
 				_listeners.Remove(listener);
-		}
-
-		public void RemoveAllListeners()
-		{
-			_listeners.Clear();
 		}
 
 		internal void AddCommandHook(Action<object[]> hook)
@@ -44,7 +37,7 @@ namespace TabTale
 		/// Calls every listener present when the dispatch began and still present when its turn comes,
 		/// so listeners may add or remove listeners while it runs; then runs the bound commands.
 		/// </summary>
-		protected void Invoke(Action<Delegate> call, object[] args)
+		private protected void Invoke(Action<Delegate> call, object[] args)
 		{
 			foreach (var listener in _listeners.ToArray())
 				if (_listeners.Contains(listener))

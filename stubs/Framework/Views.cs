@@ -26,7 +26,6 @@ namespace TabTale
 
 		protected ViewLogger logger { get { return sharedLogger; } }
 		protected virtual string Tag { get { return GetType().Name; } }
-		protected bool registeredWithContext { get { return _registered; } }
 
 		protected virtual void Awake()
 		{

@@ -24,7 +24,7 @@ namespace UnityEngine
 	{
 		public float orthographicSize { get; set; } = 5f;
 		public bool orthographic { get; set; }
-		public float fieldOfView { get; set; } = 60f;
+		internal float fieldOfView { get; } = 60f;
 
 		/// <summary>A ray from the camera through a pixel of the screen (Screen.width x Screen.height).</summary>
 		public Ray ScreenPointToRay(Vector3 pos)
@@ -58,8 +58,8 @@ namespace UnityEngine
 
 	public class Texture : Object
 	{
-		public int width { get; protected set; }
-		public int height { get; protected set; }
+		public int width { get; internal set; }
+		public int height { get; internal set; }
 	}
 
 	public class Texture2D : Texture
@@ -69,50 +69,40 @@ namespace UnityEngine
 
 	public class Sprite : Object
 	{
-		public Texture2D texture { get; private set; }
-		public Rect rect { get; private set; }
-		/// <summary>In pixels, as in Unity (the normalized pivot times the rect size).</summary>
-		public Vector2 pivot { get; private set; }
-
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
 		{
-			return new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), name = texture != null ? texture.name : "" };
+			return new Sprite { name = texture != null ? texture.name : "" };
 		}
 	}
 
-	/// <summary>No network: a download is done at once with an error; a local file (a path or file:// URL) is read,
+	/// <summary>No network: a download is done at once, without a texture; a local file (a path or file:// URL) is read,
 	/// and a PNG gives a texture of its size.</summary>
 	public sealed class WWW
 	{
 		public WWW(string url)
 		{
-			this.url = url;
 			string path = url != null && url.StartsWith("file://") ? url.Substring(7) : url;
-			if (string.IsNullOrEmpty(path) || !File.Exists(path)) { error = "no network"; return; }
+			if (string.IsNullOrEmpty(path) || !File.Exists(path)) return;
 			byte[] b = File.ReadAllBytes(path);
 			if (b.Length >= 24 && b[0] == 0x89 && b[1] == 'P' && b[2] == 'N' && b[3] == 'G')
 				texture = new Texture2D(b[16] << 24 | b[17] << 16 | b[18] << 8 | b[19], b[20] << 24 | b[21] << 16 | b[22] << 8 | b[23]) { name = Path.GetFileNameWithoutExtension(path) };
 		}
 
-		public string url { get; private set; }
-		public bool isDone { get { return true; } }
-		public string error { get; private set; }
+		internal bool isDone { get { return true; } }
 		public Texture2D texture { get; private set; }
 	}
 
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
 	public class HeaderAttribute : Attribute
 	{
-		public readonly string header;
-		public HeaderAttribute(string header) { this.header = header; }
+		public HeaderAttribute(string header) { }
 	}
 
 	// Unity names it without the Attribute suffix; it only adds components in the editor.
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class RequireComponent : Attribute
 	{
-		public Type m_Type0;
-		public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
+		public RequireComponent(Type requiredComponent) { }
 	}
 
 	[AttributeUsage(AttributeTargets.Field)]
@@ -122,9 +112,5 @@ namespace UnityEngine
 namespace UnityEngine.Serialization
 {
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-	public class FormerlySerializedAsAttribute : Attribute
-	{
-		public string oldName { get; private set; }
-		public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
-	}
+	public class FormerlySerializedAsAttribute : Attribute { }
 }

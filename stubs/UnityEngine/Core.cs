@@ -29,7 +29,6 @@ namespace UnityEngine
 			return false;
 		}
 		public static bool operator !=(Object a, Object b) { return !(a == b); }
-		public static implicit operator bool(Object o) { return Alive(o); }
 		public override bool Equals(object other) { return other == null ? destroyed : other is Object o && this == o; }
 		public override int GetHashCode() { return RuntimeHelpers.GetHashCode(this); }
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
@@ -79,7 +78,7 @@ namespace UnityEngine
 		}
 
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
-		public Component AddComponent(Type type) { return Engine.AddComponent(this, type); }
+		internal Component AddComponent(Type type) { return Engine.AddComponent(this, type); }
 
 		public T GetComponent<T>()
 		{
@@ -105,7 +104,7 @@ namespace UnityEngine
 			return list.Count > 0 ? list[0] : default(T);
 		}
 
-		public T[] GetComponentsInChildren<T>(bool includeInactive = false)
+		internal T[] GetComponentsInChildren<T>(bool includeInactive = false)
 		{
 			var list = new List<T>();
 			if (includeInactive || SearchActive()) Collect(this, list, includeInactive, false);

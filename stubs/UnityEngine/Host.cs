@@ -12,7 +12,7 @@ namespace UnityEngine
 	/// <summary>The host side of the stand-in: steps frames and fills what Unity would take from the scene and the device.</summary>
 	public static class Host
 	{
-		public static int frameCount { get; private set; }
+		internal static int frameCount { get; private set; }
 
 		/// <summary>Raised at the end of Reset (the framework drops its static instances on it).</summary>
 		public static event Action Resetting;
@@ -85,7 +85,7 @@ namespace UnityEngine
 		public static float unscaledDeltaTime { get; private set; }
 		public static float time { get; private set; }
 		public static float unscaledTime { get; private set; }
-		public static float fixedDeltaTime { get; set; } = 0.02f;
+		public static float fixedDeltaTime { get; internal set; } = 0.02f;
 		public static float timeScale { get; set; } = 1f;
 
 		internal static void Advance(float dt)
@@ -146,19 +146,13 @@ namespace UnityEngine
 
 	public enum KeyCode
 	{
-		None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-		A = 97, D = 100, E = 101, Q = 113, R = 114, S = 115, W = 119, X = 120,
-		UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276
+		Escape = 27, E = 101, Q = 113, R = 114, W = 119, X = 120
 	}
 
 	public struct LayerMask
 	{
 		internal static readonly string[] names = new string[32];
 		static LayerMask() { ResetNames(); }
-
-		public int value { get; set; }
-		public static implicit operator int(LayerMask mask) { return mask.value; }
-		public static implicit operator LayerMask(int mask) { return new LayerMask { value = mask }; }
 
 		/// <summary>The layer index of a name, -1 if unknown.</summary>
 		public static int NameToLayer(string layerName) { return layerName == null ? -1 : Array.IndexOf(names, layerName); }
@@ -212,7 +206,7 @@ namespace UnityEngine
 		static Object Find(string path)
 		{
 			Object a;
-			return assets.TryGetValue(Norm(path), out a) && a ? a : null;
+			return assets.TryGetValue(Norm(path), out a) && Object.Alive(a) ? a : null;
 		}
 
 		static T As<T>(Object asset) where T : Object
@@ -225,7 +219,7 @@ namespace UnityEngine
 	}
 
 	/// <summary>Kept in a JSON file named by the PLAYERPREFS_FILE environment variable (default game.playerprefs in the
-	/// current directory), written on every Set*, Delete* and Save.</summary>
+	/// current directory), written on every Set* and Save.</summary>
 	public static class PlayerPrefs
 	{
 		internal class Store
@@ -276,14 +270,9 @@ namespace UnityEngine
 		}
 
 		public static void SetInt(string key, int value) { Set(S.ints, key, value); }
-		public static void SetFloat(string key, float value) { Set(S.floats, key, value); }
 		public static void SetString(string key, string value) { Set(S.strings, key, value); }
 		public static int GetInt(string key, int defaultValue = 0) { return Get(S.ints, key, defaultValue); }
-		public static float GetFloat(string key, float defaultValue = 0f) { return Get(S.floats, key, defaultValue); }
 		public static string GetString(string key, string defaultValue = "") { return Get(S.strings, key, defaultValue); }
-		public static bool HasKey(string key) { var s = S; return s.ints.ContainsKey(key) || s.floats.ContainsKey(key) || s.strings.ContainsKey(key); }
-		public static void DeleteKey(string key) { var s = S; s.ints.Remove(key); s.floats.Remove(key); s.strings.Remove(key); Save(); }
-		public static void DeleteAll() { store = new Store(); Save(); }
 
 		public static void Save()
 		{
@@ -301,8 +290,7 @@ namespace UnityEngine
 
 	public enum RuntimePlatform
 	{
-		OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
-		LinuxPlayer = 13, LinuxEditor = 16
+		IPhonePlayer = 8, Android = 11, LinuxEditor = 16
 	}
 
 	public static class Application
@@ -315,6 +303,6 @@ namespace UnityEngine
 	public static class Screen
 	{
 		public static int width { get; internal set; } = 1080;
-		public static int height { get; internal set; } = 1920;
+		internal static int height { get; set; } = 1920;
 	}
 }

@@ -9,7 +9,6 @@ namespace UnityEngine
 	{
 		bool _enabled = true;
 		public bool enabled { get { return _enabled; } set { _enabled = value; } }
-		public bool isTrigger { get; set; }
 
 		/// <summary>The world-space axis-aligned box.</summary>
 		public Bounds bounds { get { return WorldBounds(); } }
@@ -40,13 +39,11 @@ namespace UnityEngine
 	{
 		/// <summary>null when nothing was hit.</summary>
 		public Collider collider { get; internal set; }
-		public Vector3 point { get; internal set; }
-		public float distance { get; internal set; }
 	}
 
 	public static class Physics
 	{
-		public const int DefaultRaycastLayers = ~(1 << 2);   // all but "Ignore Raycast"
+		internal const int DefaultRaycastLayers = ~(1 << 2);   // all but "Ignore Raycast"
 		internal static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
 
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo)
@@ -66,7 +63,7 @@ namespace UnityEngine
 				float d;
 				if (b.Contains(ray.origin) || !b.IntersectRay(ray, out d) || d > best) continue;
 				best = d;
-				hitInfo = new RaycastHit { collider = c, point = ray.GetPoint(d), distance = d };
+				hitInfo = new RaycastHit { collider = c };
 			}
 			return hitInfo.collider != null;
 		}
