@@ -41,14 +41,9 @@ namespace TabTale.RunnerCore.OlympicRun
 		/// </summary>
 		public static void RemoveAllChildren(this Transform parent)
 		{
-			List<Transform> children = new List<Transform>();
 			foreach (Transform child in parent)
 			{
-				children.Add(child);
-			}
-			for (int i = 0; i < children.Count; i++)
-			{
-				Object.Destroy(children[i].gameObject);
+				Object.Destroy(child.gameObject);
 			}
 		}
 	}
