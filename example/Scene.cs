@@ -18,7 +18,6 @@ namespace Example
 	/// <summary>The main parts of the built scene, for the commands and for tests.</summary>
 	public class SceneParts
 	{
-		public GameRoot Root;
 		public GameController Game;
 		public PlayerController Player;
 		public List<NpcController> Npcs = new List<NpcController>();
@@ -27,7 +26,6 @@ namespace Example
 		public CharacterSelection Characters; public UnlockButtonView Unlock;
 		public NotificationView Notifications; public GiftButtonView Gift; public GiftUnlockView GiftUnlock; public VideoRewardButtonView Video;
 		public EndScreenCountryView EndCountry; public LeaderboardView Leaderboard; public GameObject LeaderboardScreen;
-		public List<FlagButton> FlagButtons = new List<FlagButton>();
 		public List<Paralax> Backgrounds = new List<Paralax>();
 		/// <summary>Full-screen buttons, topmost first: a tap that does not move clicks the first active one.</summary>
 		public List<Button> TapTargets = new List<Button>();
@@ -65,7 +63,7 @@ namespace Example
 			Host.SetLayer(PickupLayer, "Pickup");
 			Host.SetLayer(CarouselLayer, "Carousel");
 			s = new SceneParts();
-			s.Root = Part("GameRoot", null, go => go.AddComponent<GameRoot>()).GetComponent<GameRoot>();
+			Part("GameRoot", null, go => go.AddComponent<GameRoot>());
 			Assets();
 			Part("EventManager", null, go => go.AddComponent<EventManager>());
 			canvas = Part("Canvas", null, go => go.AddComponent<RectTransform>()).transform;
@@ -538,16 +536,14 @@ namespace Example
 			lv.avatar = MakeSprite("Avatar");
 			Button("Close", go.transform, () => s.Undrawn.Add(go), "CLOSE");
 
-			var flags = Ui("Flags", go.transform);
-			foreach (var alpha2 in new[] { "US", "GB", "DE", "FR", "BR", "JP", "IL", "CN", "IT", "ES" })
+			var flags = Ui("Flags", go.transform).gameObject.AddComponent<FlagButtonsView>();
+			flags.countries = new[] { "US", "GB", "DE", "FR", "BR", "JP", "IL", "CN", "IT", "ES" };
+			foreach (var alpha2 in flags.countries)
 			{
-				var country = FlagMapper.FromAlpha2(alpha2);
-				var f = Ui("Flag" + country.Alpha3, flags).gameObject;
+				var f = Ui("Flag" + FlagMapper.FromAlpha2(alpha2).Alpha3, flags.transform).gameObject;
 				f.AddComponent<Image>();
 				f.AddComponent<Button>();
-				var button = f.AddComponent<FlagButton>();
-				button.SetCountry(country);
-				s.FlagButtons.Add(button);
+				f.AddComponent<FlagButton>();
 			}
 			Button("Join", go.transform, null, "JOIN TEAM").gameObject.AddComponent<JoinTeamButtonView>();
 			s.Leaderboard = lv;

@@ -197,36 +197,35 @@ namespace TabTale.RunnerCore.OlympicRun
 
         /// <summary>
         /// Order: the DEFAULT index comes first, then NOTSET, then owned characters, then the rest
-        /// by ascending index. The comparer is not symmetric when both entries share a category, so
-        /// List.Sort may order those groups unpredictably.
+        /// by ascending index. Two entries of the same category are ordered by the next rule.
         /// </summary>
         public void ReorderCharacters()
         {
             charactersData.Sort(
                 (x, y) =>
                 {
-                    if (x.itemConfigData.index == (int)ECharacterPositionIndex.DEFAULT)
+                    if (x.itemConfigData.index == (int)ECharacterPositionIndex.DEFAULT && y.itemConfigData.index != (int)ECharacterPositionIndex.DEFAULT)
                     {
                         return -1;
                     }
-                    if (y.itemConfigData.index == (int)ECharacterPositionIndex.DEFAULT)
+                    if (y.itemConfigData.index == (int)ECharacterPositionIndex.DEFAULT && x.itemConfigData.index != (int)ECharacterPositionIndex.DEFAULT)
                     {
                         return 1;
                     }
-                    if (x.itemConfigData.index == (int)ECharacterPositionIndex.NOTSET)
+                    if (x.itemConfigData.index == (int)ECharacterPositionIndex.NOTSET && y.itemConfigData.index != (int)ECharacterPositionIndex.NOTSET)
                     {
                         return -1;
                     }
-                    if (y.itemConfigData.index == (int)ECharacterPositionIndex.NOTSET)
+                    if (y.itemConfigData.index == (int)ECharacterPositionIndex.NOTSET && x.itemConfigData.index != (int)ECharacterPositionIndex.NOTSET)
                     {
                         return 1;
                     }
 
-                    if (x.owned)
+                    if (x.owned && !y.owned)
                     {
                         return -1;
                     }
-                    if (y.owned)
+                    if (y.owned && !x.owned)
                     {
                         return 1;
                     }
@@ -504,8 +503,7 @@ namespace TabTale.RunnerCore.OlympicRun
             float anomalyPerSecons = TTouchKit.Core.GetAnomaliesCount() / duration;
 
 
-            // The anomaly-based value is overwritten at once, so the count always starts at 1.
-            int applyCount = Mathf.Clamp((int)anomalyPerSecons - 1, 1, 8); applyCount = 1;
+            int applyCount = Mathf.Clamp((int)anomalyPerSecons - 1, 1, 8);
 
             float swipeWidth = Mathf.Abs(currentPos.x - TTouchKit.Core.gestureStartPos.x);
             float relativeScreenWidth = (swipeWidth / Screen.width);

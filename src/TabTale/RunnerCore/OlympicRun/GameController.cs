@@ -159,6 +159,8 @@ namespace TabTale.RunnerCore.OlympicRun
                             Time.timeScale = 0;
                             break;
                         case State.End:
+                            RemoveState (UpdateDistance);
+                            RemoveState (UpdateRunDuration);
                             if (_currentMatchStatus == MatchStatus.Lost) {
                                 soundManager.PlaySound (CustomSoundMapping.Map.LoseMusic, SoundLayer.Music, false);
                             }
@@ -508,7 +510,7 @@ namespace TabTale.RunnerCore.OlympicRun
 			if (place == FinishPlace.First) {
 				_currentMatchStatus = MatchStatus.Won;
 			}
-			state = State.End;
+			OnGameStateRequest (State.End);
         }
 
         void OnNetworkLogin (bool isLoggedIn, string playerId) {

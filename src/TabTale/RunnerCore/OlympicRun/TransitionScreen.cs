@@ -241,9 +241,10 @@ namespace TabTale.RunnerCore.OlympicRun
 
       int length = stripes.Length;
       // Delays spread outward from a random stripe, alternating right then left, each 0.07 s after
-      // the previous; e.g. 5 stripes with seed 2 give 3:0.07, 1:0.14, 4:0.21, 0:0.28. The seed
-      // stripe itself keeps whatever delay it had before.
+      // the previous; e.g. 5 stripes with seed 2 give 2:0, 3:0.07, 1:0.14, 4:0.21, 0:0.28. The seed
+      // stripe itself starts at once.
       int rndSeed = Random.Range(0, length);
+      stripes[rndSeed].delay = 0.0f;
 
       float delay = 0.0f;
       for (int k = 0, left = rndSeed, right = rndSeed; k < length; ++k)
@@ -392,6 +393,7 @@ namespace TabTale.RunnerCore.OlympicRun
 
       int length = stripes.Length;
       int rndSeed = Random.Range(0, length);
+      stripes[rndSeed].delay = 0.0f;
 
       float delay = 0.0f;
       for (int k = 0, left = rndSeed, right = rndSeed; k < length; ++k)
@@ -538,6 +540,7 @@ namespace TabTale.RunnerCore.OlympicRun
 
       int length = stripes.Length;
       int rndSeed = Random.Range(0, length);
+      stripes[rndSeed].delay = 0.0f;
 
       float delay = 0.0f;
       for (int k = 0, left = rndSeed, right = rndSeed; k < length; ++k)

@@ -53,6 +53,7 @@ namespace TabTale.RunnerCore.OlympicRun
       base.Start();
 
       CharacterSelection.Core.characterFocusedEvent += OnCharacterChanged;
+      CharacterSelection.Core.refreshEvent += Refresh;
 
       Subscribe();
     }
@@ -224,6 +225,7 @@ namespace TabTale.RunnerCore.OlympicRun
 
     public void Refresh()
     {
+      OnCharacterChanged(CharacterSelection.Core.currentCharacter);
     }
 
     public void Unsubscribe()
