@@ -75,6 +75,26 @@ namespace Tests
 
 		protected void Crash() { Until(() => s.Game.state == State.End); }
 
+		/// <summary>Races until an end screen offers the video (the last stripe's offer is drawn at random).</summary>
+		protected void EndWithVideoOffer()
+		{
+			Go();
+			Crash();
+			for (int i = 0; i < 10 && !Offers().Contains(Content.Type.VIDEO); i++)
+			{
+				Run("click Restart", "frames 160");
+				Go();
+				Crash();
+			}
+			Assert.Contains(Content.Type.VIDEO, Offers());
+		}
+
+		/// <summary>A drag of dx pixels across the carousel in nine frames, then the carousel settles.</summary>
+		protected void Drag(int dx)
+		{
+			Run("press 360 640", "frames 3", "move " + (360 + dx / 2) + " 640", "frames 3", "move " + (360 + dx) + " 640", "frames 3", "release", "frames 50");
+		}
+
 		protected float Z { get { return s.Player.transform.position.z; } }
 
 		protected float Height { get { return s.Player.transform.GetChild(0).localPosition.y; } }
@@ -229,6 +249,7 @@ namespace Tests
 			Assert.Contains("Analytics: Run_Coins {coins=1}", Printed);
 			Assert.Equal(1, Wallet);
 			Run("frames 120");
+			Assert.Contains("Message: OBSTACLE HIT!", Printed);
 			Assert.Equal(d, Get<ProgressStateModel>().GetTopScore());
 			Assert.Equal(d, Progress(GameController.PROGRESS_KEY));
 			Assert.Equal(MatchStatus.Lost, Get<MatchStateModel>().MatchStatus);
@@ -261,8 +282,10 @@ namespace Tests
 			Start();
 			Go();
 			FinishPlace? place = null;
-			int ahead = 0;
-			EventManager.Events.raceFinished += p => { place = p; ahead = s.Npcs.Count(n => n.transform.position.z > Z); };
+			int ahead = 0, coins = 0;
+			float atLine = 0f;
+			EventManager.Events.coinCollected += coin => coins++;
+			EventManager.Events.raceFinished += p => { place = p; ahead = s.Npcs.Count(n => n.transform.position.z > Z); atLine = s.Game.distance; };
 			while (place == null && s.Game.state == State.Playing)
 			{
 				if (NextRow().transform.position.z < s.Game.goalDistance) JumpAt(0f);
@@ -273,6 +296,11 @@ namespace Tests
 			Assert.Equal(ahead + 1, (int)place);
 			Assert.Equal("#" + (ahead + 1), Message);
 			Assert.Equal(State.End, s.Game.state);
+			Assert.True(coins > 0);   // the End request credits the run's coins
+			Assert.Contains("Analytics: Run_Coins {coins=" + coins + "}", Printed);
+			Assert.Equal(coins, Wallet);
+			Run("frames 120");   // the runner runs on behind the end screen; the match is saved at the line
+			Assert.Equal((int)atLine, Progress(GameController.PROGRESS_KEY));
 		}
 
 		[Fact]
@@ -309,6 +337,7 @@ namespace Tests
 			Assert.Contains("State: Loading", said);
 			Assert.Contains("State: Ready", said);
 			Assert.Equal(State.Ready, s.Game.state);
+			Assert.Equal(0f, s.Game.runDuration);   // the race clock stopped at End
 			Assert.Equal(d, Progress(GameController.PROGRESS_KEY));   // saved once
 			Assert.Equal(0f, Z);
 			Assert.Equal(0f, s.Game.distance);
@@ -369,21 +398,28 @@ namespace Tests
 			Assert.Equal(new[] { true, true, false, false, false }, cs.charactersData.Select(x => x.checkmark.gameObject.activeSelf));
 			Assert.Equal("Rookie", s.Unlock.characterNameText.text);
 			Assert.True(s.Unlock.btnSelected.gameObject.activeSelf);
-			void Drag(int dx, string name, Component button)
+			void Shows(string name, Component button)
 			{
-				Run("press 360 640", "frames 3", "move " + (360 + dx / 2) + " 640", "frames 3", "move " + (360 + dx) + " 640", "frames 3", "release", "frames 50");
 				Assert.Equal(name, s.Unlock.characterNameText.text);
 				var shown = new Component[] { s.Unlock.btnUnlock, s.Unlock.btnSelect, s.Unlock.btnSelected, s.Unlock.btnOffline, s.Unlock.btnFacebook };
 				Assert.Equal(shown.Select(b => b == button), shown.Select(b => b.gameObject.activeSelf));
 			}
-			Drag(150, "Sprinter", s.Unlock.btnSelect);
-			Drag(150, "Hurdler", s.Unlock.btnUnlock);
-			Assert.Equal("$1.99", s.Unlock.btnUnlockPriceText.text);
-			Drag(150, "Champion", s.Unlock.btnFacebook);
-			Run("net off");
-			Drag(-150, "Hurdler", s.Unlock.btnOffline);
+			Drag(150);
+			Shows("Sprinter", s.Unlock.btnSelect);
+			Drag(250);   // a quick, longer swipe moves several nodes
+			Shows("Marathoner", s.Unlock.btnUnlock);
+			Assert.Equal("$2.99", s.Unlock.btnUnlockPriceText.text);
+			Run("net off");   // the shown buttons follow the network at once
+			Shows("Marathoner", s.Unlock.btnOffline);
 			Run("net on");
-			Drag(-150, "Sprinter", s.Unlock.btnSelect);
+			Shows("Marathoner", s.Unlock.btnUnlock);
+			Drag(-150);
+			Shows("Champion", s.Unlock.btnFacebook);
+			Drag(-150);
+			Shows("Hurdler", s.Unlock.btnUnlock);
+			Assert.Equal("$1.99", s.Unlock.btnUnlockPriceText.text);
+			Drag(-150);
+			Shows("Sprinter", s.Unlock.btnSelect);
 			Run("click Select", "frames 160");
 			Assert.Equal("Runner2(Clone)", s.Player.playerVisual.name);
 			Assert.Contains("Analytics: Character_Change", Printed);
@@ -421,24 +457,27 @@ namespace Tests
 			Assert.True(s.Gift.gift.interactable);
 			Assert.True(s.Gift.onStyle.gameObject.activeSelf);
 			Assert.Equal("00:00:00", s.Gift.giftCounter.text);
+			Run("click Gift", "frames 30");   // the next gift waits for its own tap
+			Assert.True(s.GiftUnlock.tapInfo.gameObject.activeSelf);
+			Assert.False(s.GiftUnlock.btnContinue.gameObject.activeSelf);
+			Run("tap", "frames 80");
+			Assert.True(s.GiftUnlock.btnContinue.gameObject.activeSelf);
 		}
 
 		[Fact]
 		public void Job13_VideoReward_ReadyAdCreditsCoinsNoAdDoesNothing()
 		{
 			Start();
-			Go();
-			Crash();
-			Run("frames 100", "ads off");
-			s.Video.btn.onClick.Invoke();
-			Assert.Equal(0, Wallet);
+			EndWithVideoOffer();
+			int wallet = Wallet;
+			Run("frames 100", "ads off", "click Video");
+			Assert.Equal(wallet, Wallet);
 			Assert.DoesNotContain("Ads: rewarded video watched", Printed);
 			Assert.DoesNotContain("Analytics: RV_For_Coins", Printed);
-			Run("ads on");
-			s.Video.btn.onClick.Invoke();
+			Run("ads on", "click Video");
 			Assert.Contains("Ads: rewarded video watched", Printed);
 			Assert.Contains("Analytics: RV_For_Coins", Printed);
-			Assert.Equal(25, Wallet);
+			Assert.Equal(wallet + 25, Wallet);
 			Assert.Equal("+25", s.Video.textCoins.text);
 			Assert.True(s.Video.offStyle.gameObject.activeSelf);
 			Assert.False(s.Video.onStyle.gameObject.activeSelf);
@@ -470,7 +509,7 @@ namespace Tests
 			Run("click Leaderboard", "frames 1");
 			Assert.True(s.LeaderboardScreen.activeSelf);
 			Assert.Equal(Alpha3(team), s.Leaderboard.countryToggle.GetComponentInChildren<Text>().text);
-			var teams = Answer(Get<ITeamSyncService>().GetTopTeams(false));
+			var teams = Answer(Get<ITeamSyncService>().GetTopTeams(false)).OrderByDescending(t => t.score).ToList();   // the server owes no order
 			var rows = Rows();
 			Assert.Equal(teams.Count, rows.Length);
 			Assert.Equal(teams.Select(t => t.teamInfo.name.ToTitle()), rows.Select(r => r.name.text));
@@ -504,7 +543,7 @@ namespace Tests
 			var p = s.Pregame;
 			Assert.True(p.screen.gameObject.activeInHierarchy);
 			Assert.False(p.loadingLabel.gameObject.activeSelf);
-			var teams = Answer(Get<ITeamSyncService>().GetTopTeams(false));
+			var teams = Answer(Get<ITeamSyncService>().GetTopTeams(false)).OrderByDescending(t => t.score).ToList();   // the server owes no order
 			Assert.Equal(new[] { "1.", "2.", "3.", "4.", "5." }, p.listItems.Select(i => i.placeNumber.text));
 			Assert.Equal(teams.Take(5).Select(t => t.teamInfo.name.ToTitle()), p.listItems.Select(i => i.countryName.text));
 			Assert.Equal(teams.Take(5).Select(t => Alpha3(t.id)), p.listItems.Select(i => i.countryFlag.sprite.name));

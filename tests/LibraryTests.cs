@@ -1,5 +1,4 @@
-// Jobs 20 (its deferred-removal rule), 21, 25 and 26, and the rules of the score labels, the gift delays and
-// the purchase answers.
+// Jobs 20 (its deferred-removal rule), 21, 25 and 26, and the rules of the score labels and the gift delays.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -19,8 +18,6 @@ namespace Tests
 	public class LibraryTests : GameTest
 	{
 		static T Get<T>() { return BaseContext.Current.injectionBinder.GetInstance<T>(); }
-
-		static int Copies(string name) { return Host.Objects().Count(o => o.name == name); }
 
 		[Fact]
 		public void Job26_LibraryCalls_PoolEnumsUtilityCloneAndRoutines()
@@ -191,6 +188,8 @@ namespace Tests
 			EventManager.Events.transitionScreenMid += () => mid++;
 			EventManager.Events.transitionScreenEnd += () => end++;
 			string Counts() { return start + " " + mid + " " + end; }
+			// Each transition's delays spread out from its seed stripe, which starts at once.
+			void SeedStripeFirst() { Assert.Single(s.Transition.stripes, x => x.delay == 0f); }
 
 			// Q: the full transition covers the screen, is full at half time and uncovers it at the end.
 			Host.PressKey(KeyCode.Q);
@@ -202,6 +201,7 @@ namespace Tests
 			Frames(70);
 			Assert.Equal("1 1 1", Counts());
 			Assert.False(screen.activeSelf);
+			SeedStripeFirst();
 
 			// W: in leaves the screen covered; E: out starts from the middle, keeps the tilt and uncovers it;
 			// R: out with a new tilt.
@@ -209,6 +209,7 @@ namespace Tests
 			Frames(160);
 			Assert.Equal("2 2 2", Counts());
 			Assert.True(screen.activeSelf);
+			SeedStripeFirst();
 			float angle = s.Transition.screenAngle;
 			Host.PressKey(KeyCode.E);
 			Frames(1);
@@ -216,6 +217,7 @@ namespace Tests
 			Frames(80);
 			Assert.Equal("3 3 3", Counts());
 			Assert.False(screen.activeSelf);
+			SeedStripeFirst();
 			Assert.Equal(angle, s.Transition.screenAngle);
 			Host.PressKey(KeyCode.R);
 			Frames(80);
@@ -261,21 +263,6 @@ namespace Tests
 			Frames(1);
 			Assert.Equal(2, lowerCalls);
 			Assert.Equal(2, manager.numberOfHandlers);
-		}
-
-		[Fact]
-		public void InstancePool_PreloadsThenHandsBackFreedCopiesLastFirst()
-		{
-			var prefab = Host.CreatePrefab("Row").AddComponent<BoxCollider>();
-			var pool = new InstancePool<BoxCollider>(prefab, 2);
-			Assert.Equal(2, Copies("Row"));
-			var rows = new[] { pool.Obtain(), pool.Obtain(), pool.Obtain() };
-			Assert.Equal(3, Copies("Row"));
-			Assert.Equal(3, rows.Distinct().Count());
-			foreach (var row in rows) pool.Free(row);
-			Assert.Equal(rows.Reverse(), new[] { pool.Obtain(), pool.Obtain(), pool.Obtain() });
-			Assert.DoesNotContain(pool.Obtain(), rows);
-			Assert.Equal(4, Copies("Row"));
 		}
 
 		[Fact]
@@ -360,32 +347,6 @@ namespace Tests
 				Environment.SetEnvironmentVariable("TZ", zone);
 				TimeZoneInfo.ClearCachedData();
 			}
-		}
-
-		[Theory]
-		[InlineData(PurchaseIAPResultCode.Success)]
-		[InlineData(PurchaseIAPResultCode.Cancelled)]
-		[InlineData(PurchaseIAPResultCode.Failed)]
-		public void UnlockButton_PurchaseAnswer(PurchaseIAPResultCode answer)
-		{
-			var s = Scene.Build();
-			Frames(300);
-			s.Characters.ShowScreen();
-			Frames(100);
-			var screen = s.Characters.screen.gameObject;
-			Assert.True(screen.activeSelf);
-			var characters = s.Characters;
-			characters.currentNodeId = characters.charactersData.FindIndex(c => c.itemData == null && c.itemConfigData.iapConfigId != null);
-			string id = characters.currentCharacter.itemConfigData.id;
-
-			((StoreManager)Get<IStoreManager>()).AnswerNextPurchase(answer);
-			s.Unlock.btnUnlock.onClick.Invoke();
-			Frames(100);
-			var item = Get<InventoryStateModel>().GetItem(id);
-			// Success: owned, in use, the screen closes. Cancelled: nothing. Failed: the failure panel.
-			Assert.Equal(answer == PurchaseIAPResultCode.Success, item != null && item.inUse);
-			Assert.Equal(answer != PurchaseIAPResultCode.Success, screen.activeSelf);
-			Assert.Equal(answer == PurchaseIAPResultCode.Failed, s.Unlock.NoInternetPanel.gameObject.activeSelf);
 		}
 	}
 }

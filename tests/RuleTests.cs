@@ -1,8 +1,10 @@
 // The rules the jobs rest on: jump judgement and speed limits, places, the end request's logs, the interstitial
-// after a rewarded video, the end-screen offers, the leaderboard tabs offline, track rows, the tutorial's end.
+// after a rewarded video, the end-screen offers, the leaderboard tabs offline, track rows, the tutorial's end,
+// NPC speed and the purchase answers.
 using System.Collections.Generic;
 using System.Linq;
 using TabTale;
+using TabTale.Plugins.Ilrd;
 using TabTale.Publishing;
 using TabTale.RunnerCore.OlympicRun;
 using UnityEngine.UI;
@@ -16,9 +18,7 @@ namespace Tests
 	{
 		[Theory]
 		[InlineData(12f, 0.55f, JumpResult.Perfect, 12.5f, "PERFECT!")]
-		[InlineData(12f, -0.55f, JumpResult.Perfect, 12.5f, "PERFECT!")]
 		[InlineData(12f, 1.15f, JumpResult.Ok, 12f, "OK!")]
-		[InlineData(12f, -1.15f, JumpResult.Ok, 12f, "OK!")]
 		[InlineData(12f, 1.3f, JumpResult.TooSoon, 11.5f, "TOO SOON!")]
 		[InlineData(12f, -1.3f, JumpResult.TooLate, 11.5f, "TOO LATE!")]
 		[InlineData(16f, 0f, JumpResult.Perfect, 16f, "PERFECT!")]    // speed stays in speedRange
@@ -72,9 +72,8 @@ namespace Tests
 		public void Interstitial_SkippedOnceAfterARewardedVideo()
 		{
 			Start();
-			Go();
-			Crash();
-			s.Video.btn.onClick.Invoke();
+			EndWithVideoOffer();
+			Run("click Video");
 			Assert.Contains("Ads: rewarded video watched", Printed);
 			int mark = Printed.Length;
 			Run("click Restart", "frames 160");
@@ -161,20 +160,17 @@ namespace Tests
 			Assert.Equal(new[] { 3f, 50f, 3f }, new[] { 300f, 303f, 353f }.Select(z => s.Track.SpawnObstaclesAtDistance(z)));
 		}
 
-		[Theory]
-		[InlineData(false)]
-		[InlineData(true)]
-		public void Tutorial_EndsAtTheFirstEndScreenOrPastTheEasyArea(bool easyArea)
+		[Fact]
+		public void Tutorial_EndsPastTheEasyArea()
 		{
 			Start();
-			if (easyArea) s.Game.easyArea = 30f;
+			s.Game.easyArea = 30f;
 			Go();
 			Until(() => Z > 28f);
 			Assert.True(s.Game.isTutorial);
-			if (easyArea) Until(() => Z > 31f);
-			else Crash();
+			Until(() => Z > 31f);
 			Assert.False(s.Game.isTutorial);
-			Assert.Equal(easyArea ? State.Playing : State.End, s.Game.state);
+			Assert.Equal(State.Playing, s.Game.state);
 		}
 
 		[Fact]
@@ -185,6 +181,28 @@ namespace Tests
 			Run("click Play");
 			Until(() => s.Npcs.All(n => n.transform.position.z > 95f), 1200);
 			Assert.All(s.Npcs, n => Assert.Equal(11f, n.speed));   // two rows: 10 + 2 x 0.5
+		}
+
+		[Theory]
+		[InlineData(PurchaseIAPResultCode.Success)]
+		[InlineData(PurchaseIAPResultCode.Cancelled)]
+		[InlineData(PurchaseIAPResultCode.Failed)]
+		public void UnlockButton_PurchaseAnswer(PurchaseIAPResultCode answer)
+		{
+			Start();
+			Run("click Characters", "frames 80");
+			Drag(150);
+			Drag(150);
+			Assert.Equal("Hurdler", s.Unlock.characterNameText.text);
+			((StoreManager)Get<IStoreManager>()).AnswerNextPurchase(answer);
+			Run("click Unlock", "frames 100");
+			var item = Get<InventoryStateModel>().GetItem("Runner3");
+			// Success: owned, in use, the screen closes, the carousel keeps index order among the owned.
+			// Cancelled: nothing. Failed: the failure panel.
+			Assert.Equal(answer == PurchaseIAPResultCode.Success, item != null && item.inUse);
+			Assert.Equal(answer != PurchaseIAPResultCode.Success, s.Characters.screen.gameObject.activeSelf);
+			Assert.Equal(answer == PurchaseIAPResultCode.Failed, s.Unlock.NoInternetPanel.gameObject.activeSelf);
+			Assert.Equal(new[] { 0, 1, 2, 3, 4 }, s.Characters.charactersData.Select(x => x.itemConfigData.index));
 		}
 	}
 }

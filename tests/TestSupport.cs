@@ -1,5 +1,5 @@
 // Shared test support: the engine stand-in is static, so tests run one at a time, each with a fresh engine,
-// its own PlayerPrefs file and the console output it printed.
+// its own PlayerPrefs file and the console output it printed; a test fails when an exception was logged.
 using System;
 using System.IO;
 using UnityEngine;
@@ -15,12 +15,15 @@ namespace Tests
 		readonly string prefs = Path.Combine(Path.GetTempPath(), "tests-" + Guid.NewGuid().ToString("N") + ".playerprefs");
 		readonly TextWriter console = Console.Out;
 		readonly StringWriter output = new StringWriter();
+		readonly TextWriter errorConsole = Console.Error;
+		readonly StringWriter errors = new StringWriter();
 
 		protected GameTest()
 		{
 			Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", prefs);
 			Host.Reset();
 			Console.SetOut(output);
+			Console.SetError(errors);
 		}
 
 		/// <summary>Everything printed (Debug.Log, sounds, analytics, ...) since the test began.</summary>
@@ -34,8 +37,10 @@ namespace Tests
 		public virtual void Dispose()
 		{
 			Console.SetOut(console);
+			Console.SetError(errorConsole);
 			Host.Reset();
 			File.Delete(prefs);
+			Xunit.Assert.DoesNotContain("Exception: ", errors.ToString());   // what the engine logs of a script's exception
 		}
 	}
 }

@@ -10,7 +10,7 @@ namespace TabTale
 {
 	public interface ITeamSyncService
 	{
-		/// <summary>Every team, highest score first.</summary>
+		/// <summary>Every team, in no particular order.</summary>
 		IPromise<List<TeamData>> GetTopTeams(bool refresh);
 		/// <summary>The players of the player's team (the player included), highest score first.</summary>
 		IPromise<List<TeamStateData>> GetTeamTopPlayers();
@@ -34,7 +34,7 @@ namespace TabTale
 
 		public IPromise<List<TeamData>> GetTopTeams(bool refresh)
 		{
-			return Answer(() => Teams.Select(Report).OrderByDescending(x => x.score).ToList());
+			return Answer(() => Teams.Select(Report).ToList());
 		}
 
 		public IPromise<TeamData> GetTeamData(string teamId)
