@@ -88,12 +88,12 @@ namespace TabTale
 			return promise;
 		}
 
-		/// <summary>The team with that id ("": this machine's region); a country the seed lacks gets a new empty team.</summary>
 		List<TeamData> Teams
 		{
 			get { return _teams ?? (_teams = TeamSeed.Load()); }
 		}
 
+		/// <summary>The team with that id ("": this machine's region); a country the seed lacks gets a new empty team.</summary>
 		TeamData Team(string teamId)
 		{
 			string id = (string.IsNullOrEmpty(teamId) ? RegionalService.RegionAlpha2() : teamId).ToUpperInvariant();

@@ -41,15 +41,15 @@ namespace UnityEngine
 
 	public class ParticleSystem : Component
 	{
-		bool _playing, _particles;
+		bool _playing;
 
 		public bool loop { get; set; } = true;
 		public bool isPlaying { get { return _playing; } }
 
 		// The no-argument forms include the child systems, as in Unity.
-		public void Play() { foreach (var p in Tree()) { p._playing = true; p._particles = true; } }
+		public void Play() { foreach (var p in Tree()) p._playing = true; }
 		public void Stop() { foreach (var p in Tree()) p._playing = false; }
-		public void Clear() { foreach (var p in Tree()) p._particles = false; }
+		public void Clear() { }
 
 		ParticleSystem[] Tree() { return GetComponentsInChildren<ParticleSystem>(true); }
 	}
@@ -107,10 +107,4 @@ namespace UnityEngine
 
 	[AttributeUsage(AttributeTargets.Field)]
 	public sealed class SerializeField : Attribute { }
-}
-
-namespace UnityEngine.Serialization
-{
-	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-	public class FormerlySerializedAsAttribute : Attribute { }
 }

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
-using System.Text.Json.Serialization;
 
 namespace UnityEngine
 {
@@ -225,13 +224,12 @@ namespace UnityEngine
 		internal class Store
 		{
 			public Dictionary<string, int> ints = new Dictionary<string, int>();
-			public Dictionary<string, float> floats = new Dictionary<string, float>();
 			public Dictionary<string, string> strings = new Dictionary<string, string>();
 		}
 
 		static readonly JsonSerializerOptions json = new JsonSerializerOptions
 		{
-			IncludeFields = true, WriteIndented = true, NumberHandling = JsonNumberHandling.AllowNamedFloatingPointLiterals
+			IncludeFields = true, WriteIndented = true
 		};
 		internal static Store store;
 
@@ -258,7 +256,7 @@ namespace UnityEngine
 		static void Set<T>(Dictionary<string, T> into, string key, T value)
 		{
 			var s = S;
-			s.ints.Remove(key); s.floats.Remove(key); s.strings.Remove(key);
+			s.ints.Remove(key); s.strings.Remove(key);
 			into[key] = value;
 			Save();
 		}
