@@ -5,8 +5,8 @@ using UnityEngine;
 /// Single instance, created on demand by Core, that advances Routines once per frame in Update.
 /// Live routines form the list linked by Routine.listPrevious and listNext; a routine leaves it
 /// when it ends, is destroyed or is flushed, and then has finished set.
-/// A step may yield null (resume next frame), a float (wait that many scaled seconds; 0 resumes
-/// next frame), an int (wait that many frames) or a Routine (wait until it has finished).
+/// A step may yield null (resume next frame) or a float (wait that many scaled seconds; 0 resumes
+/// next frame).
 /// </summary>
 public class RoutineManager : MonoBehaviour
 {
@@ -37,10 +37,6 @@ public class RoutineManager : MonoBehaviour
 		if (_core == null)
 		{
 			_core = this;
-		}
-		else if (_core != this)
-		{
-			Destroy(this.gameObject);
 		}
 	}
 
@@ -120,7 +116,7 @@ public class RoutineManager : MonoBehaviour
 		while (routine != null)
 		{
 			Routine next = routine.listNext;
-			if (!routine.finished && !routine.paused && Ready(routine))
+			if (!routine.finished && Ready(routine))
 			{
 				Step(routine);
 			}
@@ -130,23 +126,6 @@ public class RoutineManager : MonoBehaviour
 
 	bool Ready(Routine routine)
 	{
-		if (routine.waitForCoroutine != null)
-		{
-			if (!routine.waitForCoroutine.finished)
-			{
-				return false;
-			}
-			routine.waitForCoroutine = null;
-		}
-		if (routine.waitForFrame > 0)
-		{
-			routine.waitForFrame--;
-			if (routine.waitForFrame > 0)
-			{
-				return false;
-			}
-		}
-		routine.waitForFrame = -1;
 		if (routine.waitForTime >= 0f)
 		{
 			routine.waitForTime -= Time.deltaTime;
@@ -170,14 +149,6 @@ public class RoutineManager : MonoBehaviour
 		if (yielded is float)
 		{
 			routine.waitForTime = (float)yielded;
-		}
-		else if (yielded is int)
-		{
-			routine.waitForFrame = (int)yielded;
-		}
-		else if (yielded is Routine)
-		{
-			routine.waitForCoroutine = (Routine)yielded;
 		}
 	}
 

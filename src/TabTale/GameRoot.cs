@@ -8,11 +8,9 @@ namespace TabTale
 	/// </summary>
 	public class GameRoot : MonoBehaviour
 	{
-		public GameContext context { get; private set; }
-
 		void Awake()
 		{
-			context = new GameContext(this);
+			new GameContext(this);
 		}
 	}
 }

@@ -12,13 +12,11 @@ namespace TabTale.RunnerCore.OlympicRun
 	{
 		public string Alpha2;
 		public string Alpha3;
-		public string Name;
 
-		public ISO3166Country(string alpha2, string alpha3, string name)
+		public ISO3166Country(string alpha2, string alpha3)
 		{
 			Alpha2 = alpha2;
 			Alpha3 = alpha3;
-			Name = name;
 		}
 	}
 
@@ -49,7 +47,7 @@ namespace TabTale.RunnerCore.OlympicRun
 				{
 				}
 			}
-			return new ISO3166Country(alpha2 ?? string.Empty, string.Empty, string.Empty);
+			return new ISO3166Country(alpha2 ?? string.Empty, string.Empty);
 		}
 
 		/// <summary>
@@ -75,7 +73,7 @@ namespace TabTale.RunnerCore.OlympicRun
 			{
 				return FromRegion(found);
 			}
-			return new ISO3166Country(string.Empty, string.Empty, name ?? string.Empty);
+			return new ISO3166Country(string.Empty, string.Empty);
 		}
 
 		/// <summary>
@@ -88,7 +86,7 @@ namespace TabTale.RunnerCore.OlympicRun
 
 		private static ISO3166Country FromRegion(RegionInfo region)
 		{
-			return new ISO3166Country(region.TwoLetterISORegionName, region.ThreeLetterISORegionName, region.EnglishName);
+			return new ISO3166Country(region.TwoLetterISORegionName, region.ThreeLetterISORegionName);
 		}
 	}
 }

@@ -84,10 +84,6 @@ namespace TabTale.RunnerCore.OlympicRun
                 AddState(TrackGeneratorObstacleUpdater);
                 AddState(TrackGeneratorTileUpdater);
                 AddState(TrackGeneratorSceneryUpdater);
-                if (GameController.Game.isTutorial)
-                {
-                    AddState(TutorialStage);
-                }
             }
         }
 
