@@ -1,4 +1,4 @@
-// Jobs 1-20, 22, 23 and 24 of shared/JOBS.md, one test each, through the example's scene and commands.
+// The jobs the game does for a player, one test each, played through the example's scene and commands.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
