@@ -188,11 +188,12 @@ namespace Tests
 			EventManager.Events.transitionScreenMid += () => mid++;
 			EventManager.Events.transitionScreenEnd += () => end++;
 			string Counts() { return start + " " + mid + " " + end; }
-			// Each transition's delays spread out from its seed stripe, which starts at once.
+			// Each transition's delays spread out from its seed stripe, which starts at once whatever delay it had.
+			void Press(KeyCode key) { foreach (var x in s.Transition.stripes) x.delay = 1f; Host.PressKey(key); }
 			void SeedStripeFirst() { Assert.Single(s.Transition.stripes, x => x.delay == 0f); }
 
 			// Q: the full transition covers the screen, is full at half time and uncovers it at the end.
-			Host.PressKey(KeyCode.Q);
+			Press(KeyCode.Q);
 			Frames(60);
 			Assert.Equal("1 0 0", Counts());
 			Assert.True(screen.activeSelf);
@@ -205,13 +206,13 @@ namespace Tests
 
 			// W: in leaves the screen covered; E: out starts from the middle, keeps the tilt and uncovers it;
 			// R: out with a new tilt.
-			Host.PressKey(KeyCode.W);
+			Press(KeyCode.W);
 			Frames(160);
 			Assert.Equal("2 2 2", Counts());
 			Assert.True(screen.activeSelf);
 			SeedStripeFirst();
 			float angle = s.Transition.screenAngle;
-			Host.PressKey(KeyCode.E);
+			Press(KeyCode.E);
 			Frames(1);
 			Assert.Equal("3 3 2", Counts());
 			Frames(80);
@@ -219,10 +220,11 @@ namespace Tests
 			Assert.False(screen.activeSelf);
 			SeedStripeFirst();
 			Assert.Equal(angle, s.Transition.screenAngle);
-			Host.PressKey(KeyCode.R);
+			Press(KeyCode.R);
 			Frames(80);
 			Assert.Equal("4 4 4", Counts());
 			Assert.False(screen.activeSelf);
+			SeedStripeFirst();
 			Assert.NotEqual(angle, s.Transition.screenAngle);
 
 			// The callbacks given to Transition fire once each, and not for the next (in) transition.

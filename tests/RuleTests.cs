@@ -197,11 +197,11 @@ namespace Tests
 			((StoreManager)Get<IStoreManager>()).AnswerNextPurchase(answer);
 			Run("click Unlock", "frames 100");
 			var item = Get<InventoryStateModel>().GetItem("Runner3");
-			// Success: owned, in use, the screen closes, the carousel keeps index order among the owned.
-			// Cancelled: nothing. Failed: the failure panel.
+			// Success: owned, in use, the screen closes. Cancelled: nothing. Failed: the failure panel.
 			Assert.Equal(answer == PurchaseIAPResultCode.Success, item != null && item.inUse);
 			Assert.Equal(answer != PurchaseIAPResultCode.Success, s.Characters.screen.gameObject.activeSelf);
 			Assert.Equal(answer == PurchaseIAPResultCode.Failed, s.Unlock.NoInternetPanel.gameObject.activeSelf);
+			Run("click Characters", "frames 80");   // reopened, the owned characters keep their index order
 			Assert.Equal(new[] { 0, 1, 2, 3, 4 }, s.Characters.charactersData.Select(x => x.itemConfigData.index));
 		}
 	}
