@@ -13,10 +13,6 @@ namespace UnityEngine
 		public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
 		public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
 		public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
-
-		public override bool Equals(object other) { return other is Vector2 v && x.Equals(v.x) && y.Equals(v.y); }
-		public override int GetHashCode() { return HashCode.Combine(x, y); }
-		public override string ToString() { return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1})", x, y); }
 	}
 
 	public struct Vector3
@@ -175,34 +171,20 @@ namespace UnityEngine
 			Vector3 t = 2f * Vector3.Cross(u, v);
 			return v + q.w * t + Vector3.Cross(u, t);
 		}
-
-		public override bool Equals(object other) { return other is Quaternion q && x.Equals(q.x) && y.Equals(q.y) && z.Equals(q.z) && w.Equals(q.w); }
-		public override int GetHashCode() { return HashCode.Combine(x, y, z, w); }
-		public override string ToString() { return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w); }
 	}
 
 	public struct Color
 	{
-		internal float r, g, b;
 		public float a;
 
-		internal Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+		internal Color(float r, float g, float b, float a) { this.a = a; }
 
 		public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
-
-		public override string ToString() { return string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a); }
 	}
 
 	public struct Rect
 	{
-		internal float x { get; private set; }
-		internal float y { get; private set; }
-		internal float width { get; private set; }
-		internal float height { get; private set; }
-
-		public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-
-		public override string ToString() { return string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height); }
+		public Rect(float x, float y, float width, float height) { }
 	}
 
 	public struct Ray
@@ -214,8 +196,6 @@ namespace UnityEngine
 
 		internal Vector3 origin { get { return _origin; } }
 		internal Vector3 direction { get { return _direction; } }
-
-		public override string ToString() { return "Origin: " + _origin + ", Dir: " + _direction; }
 	}
 
 	public struct Plane
@@ -278,8 +258,6 @@ namespace UnityEngine
 			distance = tmin;
 			return true;
 		}
-
-		public override string ToString() { return "Center: " + _center + ", Extents: " + _extents; }
 	}
 
 	public struct Mathf
