@@ -177,9 +177,7 @@ namespace UnityEngine
 	{
 		public float a;
 
-		internal Color(float r, float g, float b, float a) { this.a = a; }
-
-		public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
+		public static Color white { get { return new Color { a = 1f }; } }
 	}
 
 	public struct Rect
