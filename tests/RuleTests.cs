@@ -117,6 +117,10 @@ namespace Tests
 			Assert.DoesNotContain(draws, x => x.Contains("FACEBOOK"));
 			Assert.Contains(draws, x => x.EndsWith("VIDEO"));
 			Assert.Contains(draws, x => x.EndsWith("RATEUS"));
+
+			// The offers are shown by ascending weight: the prize, given the highest, comes last.
+			s.Notifications.content.Single(x => x.type == Content.Type.PRIZE).weight = 9;
+			Assert.Equal(Content.Type.PRIZE, s.Notifications.GenerateContent().Last().type);
 		}
 
 		[Fact]
@@ -136,10 +140,19 @@ namespace Tests
 			Run("frames 3");
 			Assert.NotNull(s.Leaderboard.content.GetComponentInChildren<Button>());
 
-			// The global answer arrives after the friends tab was chosen: it is dropped.
-			Run("toggle Global", "toggle Friends", "frames 3");
-			Assert.Empty(Rows());
-			Assert.NotNull(s.Leaderboard.content.GetComponentInChildren<Button>());
+			// The global or country answer arrives after the friends tab was chosen: it is dropped.
+			foreach (var tab in new[] { "Global", "Country" })
+			{
+				Run("toggle " + tab, "toggle Friends", "frames 3");
+				Assert.Empty(Rows());
+				Assert.NotNull(s.Leaderboard.content.GetComponentInChildren<Button>());
+			}
+
+			// Friends still loading their pictures when the global tab is chosen: no friend joins it.
+			((SocialNetworkService)Get<ISocialNetworkService>()).SignInLocalUser("Maya", "42");
+			Run("toggle Friends", "frames 1", "toggle Global", "frames 8");
+			Assert.Equal(Answer(Get<ITeamSyncService>().GetTopTeams(false)).Count, Rows().Length);
+			Assert.DoesNotContain(Rows(), r => r.name.text == "Tom Hurdle");
 		}
 
 		[Fact]

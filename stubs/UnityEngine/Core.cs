@@ -169,16 +169,23 @@ namespace UnityEngine
 		// The first step runs at once, up to the first yield.
 		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
 
-		public void StopCoroutine(string methodName)
+		// Calls this object's IEnumerator method of that name with the value; StopCoroutine(methodName) can stop it.
+		public Coroutine StartCoroutine(string methodName, object value)
 		{
-			// In Unity this stops only coroutines started by name (StartCoroutine(string)). This stand-in only starts
-			// coroutines from an IEnumerator, so there is never one to stop here, exactly as in Unity for these callers.
+			var method = GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+			var co = Engine.StartCoroutine(this, (IEnumerator)method.Invoke(this, new[] { value }));
+			if (co != null) co.methodName = methodName;
+			return co;
 		}
+
+		// Stops only the coroutines started by that name (StartCoroutine(string, object)).
+		public void StopCoroutine(string methodName) { Engine.StopCoroutines(this, methodName); }
 	}
 
 	public sealed class Coroutine
 	{
 		internal MonoBehaviour owner;
+		internal string methodName;
 		internal IEnumerator routine;
 		internal bool done;
 		internal int resumeFrame;
@@ -371,10 +378,10 @@ namespace UnityEngine
 			coroutines.RemoveAll(c => c.done);
 		}
 
-		static void StopCoroutines(MonoBehaviour mb)
+		internal static void StopCoroutines(MonoBehaviour mb, string methodName = null)
 		{
 			foreach (var co in coroutines)
-				if (ReferenceEquals(co.owner, mb)) co.done = true;
+				if (ReferenceEquals(co.owner, mb) && (methodName == null || co.methodName == methodName)) co.done = true;
 		}
 
 		// ---- Instantiate ----

@@ -94,7 +94,7 @@ namespace TabTale.RunnerCore.OlympicRun
 
             // After a sync, ownership and in-use flags are rebuilt from the inventory. A null item
             // means not owned, and a non-owned character keeps its previous inUse value.
-            modelSyncCompletedSignal.AddListener(() =>
+            modelSyncCompletedSignal.AddListener(onModelSyncCompleted = () =>
             {
                 for (int i = 0; i < charactersData.Count; ++i)
                 {
@@ -116,6 +116,8 @@ namespace TabTale.RunnerCore.OlympicRun
         {
             base.OnDestroy();
             networkCheck.networkConnectionChangedSignal.RemoveListener(PeriodicInternetCheck);
+            EventManager.Events.newCharacterAwarded -= OnCharacterAwarded;
+            modelSyncCompletedSignal.RemoveListener(onModelSyncCompleted);
         }
 
         [Inject]
@@ -138,6 +140,7 @@ namespace TabTale.RunnerCore.OlympicRun
 
         [Inject]
         public ModelSyncCompletedSignal modelSyncCompletedSignal { get; set; }
+        Action onModelSyncCompleted;
 
         public ItemConfigData[] characterConfigs;
 

@@ -39,8 +39,9 @@ namespace TabTale.RunnerCore.OlympicRun
             if (_button == null) {
                 _button = GetComponent<Button> ();
             }
-			// Each call adds another listener. A button set more than once raises countrySelected
-			// once per call on each click.
+			// The listener is removed before it is added, so a button set more than once raises
+			// countrySelected once on each click.
+			_button.onClick.RemoveListener (OnClick);
 			_button.onClick.AddListener (OnClick);
 			
 		}

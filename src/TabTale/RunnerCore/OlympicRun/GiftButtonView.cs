@@ -106,10 +106,14 @@ namespace TabTale.RunnerCore.OlympicRun {
         }
 
         public void Reset () {
-            // Without a connection the whole button is hidden rather than greyed out.
+            // Without a connection the whole button is hidden rather than greyed out, and shown again
+            // once the connection is back.
             if (!networkCheck.HasInternetConnection ()) {
                 gameObject.SetActive (false);
-            } else if (tickerService.IsTimerRunning (tickerService.RewardTimerID)) {
+                return;
+            }
+            gameObject.SetActive (true);
+            if (tickerService.IsTimerRunning (tickerService.RewardTimerID)) {
                 DisableGiftButtonUI ();
             } else if (tickerService.RewardTimerExpired ()) {
                 EnableGiftButtonUI ();

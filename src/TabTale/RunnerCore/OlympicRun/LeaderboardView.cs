@@ -113,6 +113,7 @@ namespace TabTale.RunnerCore.OlympicRun
 						case State.Country:
 						{
 							ShowLoadingLabel();
+							_state = value;
 							ShowCountryLeaderboard();
 						}
 							break;
@@ -351,6 +352,7 @@ namespace TabTale.RunnerCore.OlympicRun
 			{
 				var team = teams[i];
 				var view = _pool.Obtain();
+				_activePlayerViews.Add(view);
 				
 				view.transform.SetParent(content);
 				view.transform.localPosition = Vector3.zero;
@@ -416,13 +418,13 @@ namespace TabTale.RunnerCore.OlympicRun
 			{
 				_cachedFriendIds.Add(state.id);
 			}
-			StartCoroutine(CollectFriendsData(_cachedFriendIds));
+			StartCoroutine("CollectFriendsData", _cachedFriendIds);
 		}
 
 		private List<string> _cachedFriendIds = new List<string>();
 		
 		/// <summary>
-		/// The player's own row is added first; friends whose photo fails to load are left out.
+		/// The player's own row is added first; friends whose photo fails to load keep the default avatar.
 		/// </summary>
 		IEnumerator CollectFriendsData(List<string> ids)
 		{
@@ -476,20 +478,20 @@ namespace TabTale.RunnerCore.OlympicRun
 						tex2 = www.texture;
 					}
 					
+					var view = _pool.Obtain();
+					view.gameObject.SetActive(true);
+					view.panel.sprite = other;
+					view.icon.sprite = avatar;
 					if (tex2 != null)
 					{
-						var view = _pool.Obtain();
-						view.gameObject.SetActive(true);
-						view.panel.sprite = other;
-						view.icon.sprite = avatar;
 						view.icon.sprite = Sprite.Create(tex2, new Rect(0, 0, tex2.width, tex2.height), new Vector2(0.5f, 0.5f));
-						view.id = ids[i];
-						view.name.text = name;
-						view.score.text = ScoreToLabel(score);
-						view.scoreValue = score;
-						view.type.text = "m";
-						_activePlayerViews.Add(view);
 					}
+					view.id = ids[i];
+					view.name.text = name;
+					view.score.text = ScoreToLabel(score);
+					view.scoreValue = score;
+					view.type.text = "m";
+					_activePlayerViews.Add(view);
 				}
 			}
 			
@@ -513,7 +515,11 @@ namespace TabTale.RunnerCore.OlympicRun
 		{
 			teamSyncService.GetTeamTopPlayers().Done((topPlayers) =>
 			{
-				StartCoroutine(ShowCountryCoro(topPlayers));
+				// A late answer is dropped if the user has left the tab.
+				if (_state == State.Country)
+				{
+					StartCoroutine("ShowCountryCoro", topPlayers);
+				}
 			});
 		}
 

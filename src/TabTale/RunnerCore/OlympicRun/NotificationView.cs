@@ -175,8 +175,8 @@ namespace TabTale.RunnerCore.OlympicRun
 		}
 
 		/// <summary>
-		/// A prize is always offered first; then a gift, the leaderboard, and one of video, social
-		/// login or rating.
+		/// A prize is always offered; then a gift, the leaderboard, and one of video, social login or
+		/// rating. The offers are shown by ascending weight.
 		/// </summary>
 		public Content[] GenerateContent()
 		{
@@ -250,7 +250,7 @@ namespace TabTale.RunnerCore.OlympicRun
 				}
 			}
 
-			notifyContent.OrderBy((x) => x.weight);
+			notifyContent = notifyContent.OrderBy((x) => x.weight).ToList();
 			return notifyContent.ToArray();
 		}
 

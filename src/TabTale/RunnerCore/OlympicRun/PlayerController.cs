@@ -357,7 +357,7 @@ namespace TabTale.RunnerCore.OlympicRun
 				RemoveState(ProccessInput);
 				if(GameController.Game.isTutorial)
 				{
-					AddState(TutorialInput);
+					RemoveState(TutorialInput);
 				}
 			}
 		}

@@ -59,8 +59,8 @@ namespace TabTale.RunnerCore.OlympicRun
         _text = GetComponent<Text>();
       }
 
-      // Outside a run the top score is shown as the total.
-      int allScore = progressStateModel.GetTopScore();
+      // Outside a run the stored TOTAL_SCORE is shown as the total.
+      int allScore = null != progressStateModel.GetProgress("TOTAL_SCORE") ? progressStateModel.GetProgress("TOTAL_SCORE").value : 0;
       if (GameController.Game != null)
       {
         // During a run the total is the stored TOTAL_SCORE plus the current distance. For example,

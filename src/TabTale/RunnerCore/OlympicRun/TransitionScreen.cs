@@ -207,6 +207,8 @@ namespace TabTale.RunnerCore.OlympicRun
 
         counter += Time.deltaTime;
       }
+      // The run is over, so the next ChikicaTween starts a fresh one with its own duration and x.
+      chikicaRoutine = null;
     }
 
     private void StripeTween(float duration, float t = 0.0f, float x = 1.0f)

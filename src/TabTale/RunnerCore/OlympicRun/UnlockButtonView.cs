@@ -119,10 +119,11 @@ namespace TabTale.RunnerCore.OlympicRun
 
     public void onCharacterUnlockTap()
     {
-      // The character is read again when the purchase resolves, so it is the one focused then,
-      // which may differ from the one bought.
-      storeManager.BuyItem(CharacterSelection.Core.currentCharacter.itemConfigData.id).Done(delegate (BuyItemResult result) {
-        OnPurchaseResolved(result, CharacterSelection.Core.currentCharacter.itemConfigData);
+      // The character bought is the one focused at the tap, even if another is focused when the
+      // purchase resolves.
+      ItemConfigData itemConfigData = CharacterSelection.Core.currentCharacter.itemConfigData;
+      storeManager.BuyItem(itemConfigData.id).Done(delegate (BuyItemResult result) {
+        OnPurchaseResolved(result, itemConfigData);
       });
     }
 
@@ -134,7 +135,7 @@ namespace TabTale.RunnerCore.OlympicRun
         {
           case PurchaseIAPResultCode.Success:
             {
-              OnPurchaseSuccesful();
+              OnPurchaseSuccesful(itemConfigData);
               break;
             }
 
@@ -154,7 +155,7 @@ namespace TabTale.RunnerCore.OlympicRun
       }
     }
 
-    public void OnPurchaseSuccesful()
+    public void OnPurchaseSuccesful(ItemConfigData itemConfigData)
     {
       // Connection is checked after payment; if offline the character is not selected even though
       // the purchase succeeded.
@@ -164,7 +165,7 @@ namespace TabTale.RunnerCore.OlympicRun
         return;
       }
 
-      CharacterSelection.Core.SetSelected(CharacterSelection.Core.currentCharacter.itemConfigData.id);
+      CharacterSelection.Core.SetSelected(itemConfigData.id);
 
       // Refresh before the event and hide, so the buttons show the selected state.
       OnCharacterChanged(CharacterSelection.Core.charactersData[CharacterSelection.Core.currentNodeId]);
