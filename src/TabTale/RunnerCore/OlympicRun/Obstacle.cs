@@ -24,8 +24,8 @@ namespace TabTale.RunnerCore.OlympicRun
 		public void OnSpeedChanged(float speed)
 		{
 			// Puts the NPC trigger half a jump's travel behind the obstacle at the runner's new speed.
-			// For example, speed 10 and jumpDuration 1 give 5 units back. This must stay the same as
-			// the formula in Compose.
+			// For example, speed 10 and jumpDuration 1 give 5 units back. This is Compose's formula,
+			// which uses the game speed.
 			_npcTrigger.selfTransform.localPosition = Vector3.back * speed * PlayerController.Player.jumpDuration * 0.5f;
 		}
 
